@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ZaltaLio.UC
+{
+    /// <summary>
+    /// Interaction logic for UCServicesItem.xaml
+    /// </summary>
+    public partial class UCServicesItem : UserControl
+    {
+        public UCServicesItem()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Both the Edit and Delete buttons raise this handler; sender identifies which.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+    }
+}
