@@ -25,6 +25,12 @@ namespace ZaltaLio
         public string unit_name { get; set; }
 
     }
+    public class products
+    {
+        public int product_id { get; set; }
+        public string name { get; set; }
+
+    }
     public class invertories
     {
         public int inventory_id { get; set; }
@@ -36,6 +42,17 @@ namespace ZaltaLio
         /// </summary>
         public DateOnly expiry_date { get; set; }
 
+    }
+    public class ComboBoxItemModel
+    {
+        public string Display { get; set; }
+        public string Value { get; set; }
+
+        /// <summary>
+        /// `ToString` returns `Display` so the item shows readable text wherever it is rendered
+        /// without `DisplayMemberPath`.
+        /// </summary>
+        public override string ToString() => Display;
     }
     public class MonthlySale
     {

@@ -24,12 +24,12 @@ using Microsoft.Win32;
 
 namespace ZaltaLio.Classes
 {
-    class UIHelper
+    static class UIHelper
     {
         private static NotificationManager notiman = new NotificationManager();
 
         public static double HeaderGridSize { get; set; } = 0;
-        public static string StringtoMoney(string moneyString)
+        public static string StringtoMoney(this string moneyString)
         {
             if (!string.IsNullOrWhiteSpace(moneyString))
             {
@@ -104,7 +104,7 @@ namespace ZaltaLio.Classes
             return  macAddress ?? string.Empty;
         }
 
-        public static string MoneyToString(string moneyString)
+        public static string MoneyToString(this string moneyString)
         {
             if (!string.IsNullOrEmpty(moneyString))
             {
@@ -149,7 +149,7 @@ namespace ZaltaLio.Classes
         }
 
         // Helper function to map keys to characters, handling shift (uppercase) for letters and special characters
-        public static string GetCharFromKey(System.Windows.Input.Key key, bool isShift)
+        public static string GetCharFromKey(this System.Windows.Input.Key key, bool isShift)
         {
             // Handle letters (A-Z)
             if (key >= System.Windows.Input.Key.A && key <= System.Windows.Input.Key.Z)
@@ -235,7 +235,7 @@ namespace ZaltaLio.Classes
             HomeDataCache.ChartsLoaded = true;
         }
 
-        public static string ConvertUnicodeToEnglish(string input)
+        public static string ConvertUnicodeToEnglish(this string input)
         {
             var dict = new Dictionary<char, char>
             {

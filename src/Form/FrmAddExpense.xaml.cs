@@ -65,7 +65,7 @@ namespace ZaltaLio.Form
                 DPExpense.SelectedDate = DateTime.ParseExact(dR[2].ToString(), "dd/MM/yyyy",System.Globalization.CultureInfo.InvariantCulture);
                 // Columns 3 to 5 are name, amount and remark, matching the grid order.
                 TxtName.Text = dR[3].ToString();
-                TxtCost.Text = dR[4].ToString();
+                TxtCost.Text = dR[4].ToString().MoneyToString();
                 TxtRemark.Text = dR[5].ToString();
             }
 

@@ -198,7 +198,7 @@ namespace ZaltaLio.Form
                                     "unit_id=@uid, " +
                                     "expiry_date = @edate, " +
                                     "warning_days = @eday " +
-                                    "WHERE product_id = @pid";
+                                    "WHERE product_id = @pid AND unit_id = @uid";
                     string[] _params = { "@pid", "@uid", "@edate", "@eday" };
                     object[] _values = { pid, uid, eDate, eday };
                     SQLHelper.InsertAndUpdateQuery(checkquery, _params, _values);

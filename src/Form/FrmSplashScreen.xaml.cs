@@ -13,12 +13,12 @@ namespace ZaltaLio.Form
 {
     public partial class FrmSplashScreen : Window
     {
-        private const string VersionFileUrl = "http://203.0.113.10/updates/version.txt";
+        private static string VersionFileUrl => Properties.Settings.Default.UpdateServer + "version.txt";
         public class UpdateChecker
         {
             public string GetUpdateUrl(string fileName)
             {
-                string baseUrl = "http://203.0.113.10/updates/";
+                string baseUrl = Properties.Settings.Default.UpdateServer;
                 return baseUrl + fileName;
             }
         }

@@ -2,7 +2,6 @@ using Org.BouncyCastle.Utilities.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using ZaltaLio.Wnd;
 
 namespace ZaltaLio.UC
 {

@@ -27,6 +27,7 @@ namespace ZaltaLio.UC
 
         private void BtnAddNew_Click(object sender, RoutedEventArgs e)
         {
+            EditID = 0;
             FrmAddExpense frmAddExpense = new FrmAddExpense(this);
             frmAddExpense.ShowDialog();
         }
@@ -139,7 +140,7 @@ namespace ZaltaLio.UC
             // CurrentItem is the row whose button was clicked only when clicking also made that
             // row current.
             DataRowView drv = (DataRowView)DGExpense.CurrentItem;
-            EditID = Convert.ToInt32(drv.Row.ItemArray[0]);
+            EditID = Convert.ToInt32(drv.Row.ItemArray[1]);
             FrmAddExpense frmAddExpense = new FrmAddExpense(this);
             frmAddExpense.ShowDialog();
         }
@@ -147,7 +148,7 @@ namespace ZaltaLio.UC
         private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
         {
             DataRowView drv = (DataRowView)DGExpense.CurrentItem;
-            EditID = Convert.ToInt32(drv.Row.ItemArray[0]);
+            EditID = Convert.ToInt32(drv.Row.ItemArray[1]);
             MessageBoxResult result = MessageBox.Show("Do you want to delete this supplier?", "Delete", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {

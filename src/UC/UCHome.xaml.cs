@@ -1,5 +1,4 @@
 using LiveCharts;
-using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,13 +20,11 @@ namespace ZaltaLio.UC
             DGLoad();
         }
 
-        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             var sw = System.Diagnostics.Stopwatch.StartNew();
             
-            // Not awaited; the cached charts below show whatever the cache held before this call,
-            // and the charts stay empty when it holds null.
-            UIHelper.PreloadChartDataAsync(); // Start background preload
+            await UIHelper.PreloadChartDataAsync();
 
             LoadCachedMonthlyChart();
             LoadCachedChart();

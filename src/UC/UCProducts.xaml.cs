@@ -8,7 +8,6 @@ using ZaltaLio.Properties;
 using Notification.Wpf;
 using LiveCharts.Wpf;
 using System.Threading.Tasks;
-using ZaltaLio.Report;
 using MySql.Data.MySqlClient;
 
 namespace ZaltaLio.UC

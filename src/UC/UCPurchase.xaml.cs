@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using ZaltaLio.Classes;
 using ZaltaLio.Form;
 using ZaltaLio.Properties;
-using ZaltaLio.POS;
 using Notification.Wpf;
 using MySql.Data.MySqlClient;
 
@@ -218,8 +217,7 @@ namespace ZaltaLio.UC
 
         private void BtnDetails_Click(object sender, RoutedEventArgs e)
         {
-            // The role comparison here is case-sensitive against "Cashier".
-            if (Variables.usrRole == "Cashier")
+            if (Variables.usrRole == "cashier")
             {
                 noman.Show("Error", "You can't access this features", NotificationType.Error);
             }

@@ -228,16 +228,4 @@ namespace ZaltaLio.UC.Reports
 
     }
 
-    public class ComboBoxItemModel
-    {
-        public string Display { get; set; }
-        public string Value { get; set; }
-
-        /// <summary>
-        /// `ToString` returns `Display` so the item shows readable text wherever it is rendered
-        /// without `DisplayMemberPath`.
-        /// </summary>
-        public override string ToString() => Display;
-    }
-
 }

@@ -117,8 +117,8 @@ namespace ZaltaLio.UC.Reports
                 if (row != null)
                 {
                     // Quantity and unit price columns
-                    double quantity = Convert.ToDouble(row[1]); // Index starts from 0
-                    double unitprice = Convert.ToDouble(row[3]);
+                    double quantity = Convert.ToDouble(row[2]); // Index 0 is DGFill's "No"
+                    double unitprice = Convert.ToDouble(row[4]);
                     // E.g. quantity 3 at unit price 1500 adds 4500 to the loss total.
                     sum += quantity * unitprice;
                 }

@@ -34,7 +34,7 @@ namespace ZaltaLio.UC.Returns
         {
             // Empty quantity text makes Convert.ToDecimal throw before anything is written.
             decimal removeQty = Convert.ToDecimal(TxtRemQty.Text);
-            var qry = $"UPDATE inventory SET quantity = quantity - {removeQty} WHERE product_id ={ComboRemove.SelectedValue}";
+            var qry = $"UPDATE inventory SET quantity = quantity - {removeQty} WHERE product_id ={ComboRemove.SelectedValue} AND unit_id ={ComboUnit.SelectedValue}";
             SQLHelper.ExeQuery(qry);
             // The reason stored is the selected Value, not the shown label.
             var removeQry = $"INSERT INTO removedproducts (product_id,quantity,unit_id, reason_of_remove,remove_date) VALUES ({ComboRemove.SelectedValue},{removeQty},{ComboUnit.SelectedValue},'{MySqlHelper.EscapeString(Convert.ToString(ComboRemReason.SelectedValue) ?? string.Empty)}','{DPRemReturn.DisplayDate.ToString("yyyy-MM-dd")}')";

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ZaltaLio.Classes;
-using ZaltaLio.Pages;
 using MySql.Data.MySqlClient;
 
 

@@ -210,9 +210,9 @@ namespace ZaltaLio.UC.Sales
             {
                 decimal discount = Convert.ToDecimal(TxtTotal.Text) * TxtDiscountPercent.Value / 100;
                 decimal tax = Convert.ToDecimal(TxtTotal.Text) * TxtTaxPercent.Value / 100;
-                // Grand total = total + delivery - discount - tax, using the current percent
+                // Grand total = total + delivery - discount + tax, using the current percent
                 // values.
-                TxtGrandTotal.Text = (Convert.ToDecimal(TxtTotal.Text) + decimal.Parse(TxtDeli.Text) - discount - tax).ToString();
+                TxtGrandTotal.Text = (Convert.ToDecimal(TxtTotal.Text) + decimal.Parse(TxtDeli.Text) - discount + tax).ToString();
             }
         }
 
@@ -246,8 +246,8 @@ namespace ZaltaLio.UC.Sales
                     decimal totalValue = string.IsNullOrWhiteSpace(TxtTotal.Text) ? 0 : Convert.ToDecimal(TxtTotal.Text.Replace(" ", "").Trim());
                     decimal taxValue = string.IsNullOrWhiteSpace(TxtTax.Text) ? 0 : Convert.ToDecimal(TxtTax.Text.Replace(" ", "").Trim());
 
-                    // Grand Total = Delivery + Total - Discount
-                    TxtGrandTotal.Text = (deliveryValue + totalValue - (discountValue + taxValue)).ToString("F2");
+                    // Grand Total = Delivery + Total - Discount + Tax
+                    TxtGrandTotal.Text = (deliveryValue + totalValue - discountValue + taxValue).ToString("F2");
                 }
                 catch (FormatException)
                 {
@@ -299,8 +299,8 @@ namespace ZaltaLio.UC.Sales
                     decimal totalValue = string.IsNullOrWhiteSpace(TxtTotal.Text) ? 0 : Convert.ToDecimal(TxtTotal.Text.Replace(" ", "").Trim());
                     decimal taxValue = string.IsNullOrWhiteSpace(TxtTax.Text) ? 0 : Convert.ToDecimal(TxtTax.Text.Replace(" ", "").Trim());
 
-                    // Grand Total = Delivery + Total - Discount
-                    TxtGrandTotal.Text = (deliveryValue + totalValue - (discountValue + taxValue)).ToString("F2");
+                    // Grand Total = Delivery + Total - Discount + Tax
+                    TxtGrandTotal.Text = (deliveryValue + totalValue - discountValue + taxValue).ToString("F2");
                 }
                 catch (FormatException)
                 {
@@ -537,6 +537,8 @@ namespace ZaltaLio.UC.Sales
                           "WHERE p.name LIKE CONCAT('%', @name, '%') AND p.type = 'product';";
 
                     dt = SQLHelper.GetMultipleData(qry, "@name", TxtBarcode.Text);
+                    // The window reads rows in DGFill's layout, with "No" at index 0.
+                    dt.Columns.Add("No", typeof(int)).SetOrdinal(0);
                     FrmCartAddProduct _cart = new FrmCartAddProduct(this, dt);
                     _cart.ShowDialog();
                 }
@@ -547,6 +549,7 @@ namespace ZaltaLio.UC.Sales
                     // and cannot read the control.
                     string searchText = TxtBarcode.Text;
                     dt = await Task.Run(() => SQLHelper.GetMultipleData(qry, "@name", searchText));
+                    dt.Columns.Add("No", typeof(int)).SetOrdinal(0);
                     FormCartAddService _cart = new FormCartAddService(this, dt);
                     _cart.ShowDialog();
                 }
@@ -684,13 +687,12 @@ namespace ZaltaLio.UC.Sales
                     status
                 };
 
-                        int rowAffected = SQLHelper.InsertAndUpdateQuery(query, para, value);
-                        // This insert is not given the transaction.
+                        int rowAffected = SQLHelper.InsertAndUpdateQuery(query, para, value, tran);
                         if (rowAffected == 0) throw new Exception("Failed to insert sale");
 
                         // Get last sale_id
                         string lastidQry = "SELECT sale_id FROM sales ORDER by sale_id DESC LIMIT 1";
-                        string outputid = SQLHelper.getData(lastidQry);
+                        string outputid = SQLHelper.getData(lastidQry, tran);
                         if (string.IsNullOrEmpty(outputid)) throw new Exception("Unable to get last sale_id");
                         int lastid = Convert.ToInt32(outputid);
 
