@@ -53,4 +53,5 @@ mariadb --no-defaults --socket="$SOCK" -uroot zaltalio <src/Database/schema.sql
 if [ -z "${SKIP_APP_BUILD:-}" ]; then
     dotnet build src/ZaltaLio.csproj
 fi
-dotnet test tests/ZaltaLio.Tests
+dotnet test tests/ZaltaLio.Tests | tee "$DB_DIR/test.log"
+sed -nE 's/.*Failed: *([0-9]+), Passed: *([0-9]+).*/\2 passed, \1 failed/p' "$DB_DIR/test.log"

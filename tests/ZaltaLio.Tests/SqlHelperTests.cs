@@ -47,13 +47,31 @@ namespace ZaltaLio.Tests
             int orderId = SQLHelper.CreatePurchaseOrder(supplierId);
             SQLHelper.AddPurchaseOrderItem(orderId, productId, 500m, unitId, 12m, null);
             SQLHelper.AddSupplierPayment(supplierId, orderId, 6000m);
+            int box = SQLHelper.GetUnitId(Db.Unique("u"));
+            SQLHelper.AddPurchaseOrderItem(orderId, productId, 5000m, box, 2m, null);
 
             Assert.Equal("12.00", Db.Stock(productId, unitId));
+            Assert.Equal("2.00", Db.Stock(productId, box));
             Assert.Matches("^[0-9]{8}$", SQLHelper.getData($"SELECT purchase_code FROM purchaseorders WHERE purchase_order_id = {orderId}"));
             Assert.Equal("6000.00", SQLHelper.getData($"SELECT payment_amount FROM supplierpayments WHERE purchase_order_id = {orderId}"));
 
-            SQLHelper.ExeQuery($"UPDATE purchaseorderitems SET quantity = quantity - 5 WHERE purchase_order_id = {orderId}");
+            SQLHelper.ExeQuery($"UPDATE purchaseorderitems SET quantity = quantity - 5 WHERE purchase_order_id = {orderId} AND unit_id = {unitId}");
             Assert.Equal("7.00", Db.Stock(productId, unitId));
+            Assert.Equal("2.00", Db.Stock(productId, box));
+        }
+
+        [Fact]
+        public void FreeItemsLeaveStockAndServicesMoveNone()
+        {
+            var (productId, unitId) = Db.Product(10m);
+            int saleId = Db.Sale(0m, "Cash", "Paid", DateTime.Now);
+            Assert.Equal(1, SQLHelper.InsertAndUpdateQuery("INSERT INTO focsales (sale_id, product_id, quantity, unit_id, purchase_price) VALUES (@saleid, @productid, @qty, @unit, @pprice)",
+                new[] { "@saleid", "@productid", "@qty", "@unit", "@pprice" }, new object[] { saleId, productId, 2m, unitId, 80m }));
+            Assert.Equal("8.00", Db.Stock(productId, unitId));
+
+            SQLHelper.ExeQuery($"UPDATE products SET type = 'service' WHERE product_id = {productId}");
+            Db.SaleItem(saleId, productId, 3m, unitId);
+            Assert.Equal("8.00", Db.Stock(productId, unitId));
         }
 
         [Fact]
