@@ -102,6 +102,8 @@ namespace ZaltaLio.Tests
             Assert.Equal("No", dt.Columns[0].ColumnName);
             Assert.Equal(new object[] { 1, 2 }, dt.AsEnumerable().Select(r => r["No"]));
             Assert.Equal(second, Convert.ToInt32(dt.Rows[1].ItemArray[1]));
+            // GetMultipleData keeps the query's own columns: the sale page adds "No" itself.
+            Assert.Equal("category_id", SQLHelper.GetMultipleData("SELECT category_id FROM categories WHERE category_id = @id", "@id", first).Columns[0].ColumnName);
 
             Assert.Null(SQLHelper.getData("SELECT category_id FROM categories WHERE category_id = -1"));
             Assert.Equal("", SQLHelper.getData("SELECT NULL"));
