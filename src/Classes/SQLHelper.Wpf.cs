@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Dynamic;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -40,17 +41,20 @@ namespace ZaltaLio
             Bind(combo, ComboTable(query), displayMember, valueMember);
         }
 
-        /// <summary>As ComboFills, after a first item showing showAllText whose SelectedValue is null.</summary>
+        /// <summary>
+        /// As ComboFills, after a first item showing showAllText whose SelectedValue is null. That
+        /// item is no DataRowView, whose empty cell would read DBNull instead of null.
+        /// </summary>
         public static void ShowAllComboFills(string query, ComboBox combo, string displayMember, string valueMember, string showAllText)
         {
-            DataTable dt = ComboTable(query);
-            if (dt.Columns.Contains(displayMember))
-            {
-                DataRow row = dt.NewRow();
-                row[displayMember] = showAllText;
-                dt.Rows.InsertAt(row, 0);
-            }
-            Bind(combo, dt, displayMember, valueMember);
+            IDictionary<string, object> showAll = new ExpandoObject();
+            showAll[displayMember] = showAllText;
+            showAll[valueMember] = null;
+            List<object> items = new List<object> { showAll };
+            items.AddRange(ComboTable(query).DefaultView.Cast<object>());
+            combo.DisplayMemberPath = displayMember;
+            combo.SelectedValuePath = valueMember;
+            combo.ItemsSource = items;
         }
     }
 }
