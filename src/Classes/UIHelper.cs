@@ -121,19 +121,18 @@ namespace ZaltaLio.Classes
                 {
                     var worksheet =  workbook.Worksheets.Add("DataGrid Export");
 
-                    // Write headers
-                    for (int i = 0; i < dataGrid.Columns.Count; i++)
+                    // Each column that binds a field gets its header and, under it, that field of
+                    // every row; columns that bind nothing, such as buttons, are skipped.
+                    var fields = dataGrid.Columns.OfType<DataGridBoundColumn>()
+                        .Where(c => (c.Binding as System.Windows.Data.Binding)?.Path != null).ToList();
+                    for (int i = 0; i < fields.Count; i++)
                     {
-                        var header = dataGrid.Columns[i].Header?.ToString() ?? $"Column {i + 1}";
+                        var header = fields[i].Header?.ToString() ?? $"Column {i + 1}";
                         worksheet.Cell(1, i + 1).Value = header;
-                    }
-
-                    // Write data
-                    for (int row = 0; row < dataTable.Rows.Count; row++)
-                    {
-                        for (int col = 0; col < dataTable.Columns.Count; col++)
+                        string field = ((System.Windows.Data.Binding)fields[i].Binding).Path.Path;
+                        for (int row = 0; row < dataTable.Rows.Count; row++)
                         {
-                            worksheet.Cell(row + 2, col + 1).Value = dataTable.Rows[row][col]?.ToString() ?? string.Empty;
+                            worksheet.Cell(row + 2, i + 1).Value = dataTable.Rows[row][field]?.ToString() ?? string.Empty;
                         }
                     }
 

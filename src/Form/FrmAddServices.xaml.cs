@@ -79,7 +79,7 @@ namespace ZaltaLio.Form
             {
                 string safeName = TxtName.Text.Replace("\\", "\\\\").Replace("'", "''");
                 string checkProduct = "SELECT COUNT(*) FROM products WHERE name = '" + safeName + "' AND type = 'service'";
-                if (SQLHelper.getData(checkProduct) == "0")
+                if (EditID == 0 && SQLHelper.getData(checkProduct) == "0")
                 {
                     string checkTimeUnit = "SELECT COUNT(*) FROM units WHERE unit_name = 'Time'";
                     if (SQLHelper.getData(checkTimeUnit) == "0")
@@ -116,6 +116,7 @@ namespace ZaltaLio.Form
                 }
                 TxtCost.Clear();
                 TxtName.Clear();
+                EditID = 0;
                 notiman.Show("Success", "အောင်မြင်ပါသည်", NotificationType.Success);
                 DGLoad();
             }

@@ -101,13 +101,16 @@ namespace ZaltaLio.Form
                                     tran
                                 );
 
-                                // 3) Record the credit deduction in customerpayments
+                                // 3) Settle the pending sales, oldest first, and record only what
+                                // they leave over as a payment linked to no sale
+                                decimal leftover = ApplyPaymentToPendingSales(_cusID, deduct, comment, date, tran);
+                                if (leftover > 0)
                                 SQLHelper.InsertAndUpdateQuery(
                                     @"INSERT INTO customerpayments 
                   (customer_id, payment_amount, payment_date, payment_comment) 
                   VALUES (@cusid, @amount, @date, @comment)",
                                     new string[] { "@cusid", "@amount", "@date", "@comment" },
-                                    new object[] { _cusID, deduct, date, (string.IsNullOrEmpty(comment) ? "(Pay - Credit Deducted)" : comment + " (Pay - Credit Deducted)") },
+                                    new object[] { _cusID, leftover, date, (string.IsNullOrEmpty(comment) ? "(Pay - Credit Deducted)" : comment + " (Pay - Credit Deducted)") },
                                     tran
                                 );
                             }

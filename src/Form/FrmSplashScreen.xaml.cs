@@ -127,6 +127,8 @@ namespace ZaltaLio.Form
             {
                 TxtStatus.Text = "Failed to download the update.";
                 MessageBox.Show("Failed to download and install the update: " + ex.Message);
+                Mouse.OverrideCursor = null;
+                OpenLoginScreen();
             }
             finally
             {

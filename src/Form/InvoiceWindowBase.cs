@@ -27,7 +27,7 @@ namespace ZaltaLio.Form
         /// <summary>Label and amount of each line under the items, payment type last.</summary>
         public List<KeyValuePair<string, string>> Totals { get; private set; }
 
-        /// <summary>The cart of the sale page. Mode 0 is a preview with no code yet; mode 1 follows the committed sale.</summary>
+        /// <summary>The cart of the sale page. Mode 0 is a preview with no code yet; mode 1 follows the committed sale and prints once loaded.</summary>
         protected void Load(FrameworkElement panel, UCSalePage page, int mode)
         {
             Code = mode == 1 ? SQLHelper.getData("SELECT sale_code FROM sales ORDER BY sale_id DESC LIMIT 1") : "-";
@@ -37,12 +37,13 @@ namespace ZaltaLio.Form
             Customer = cus?.Rows.Count > 0 ? cus.Rows[0][0].ToString() : "Walk-in Customer";
             Lines = page.GetCurrentCartAsDataTable().AsEnumerable().Select(r => new InvoiceLine(
                 r["product_name"].ToString(), Num(r["quantity"]), r["unit_name"].ToString(), Money(r["price"]),
-                Money((decimal)r["quantity"] * (decimal)r["price"]),
+                Money(((decimal)r["quantity"] - (decimal)r["foc_quantity"]) * (decimal)r["price"]),
                 (decimal)r["foc_quantity"] > 0 ? Num(r["foc_quantity"]) + " " + r["foc_unit_name"] : null)).ToList();
             Totals = new() { new("Total", page.TxtTotal.Text), new("Discount", page.TxtDiscount.Text), new("Tax", page.TxtTax.Text),
                 new("Delivery", page.TxtDeli.Text), new("Grand Total", page.TxtGrandTotal.Text), new("Paid", page.TxtPaid.Text),
                 new("Change", page.TxtChange.Text), new("Payment", page.ComboPayments.Text) };
             Show(panel);
+            if (mode == 1) Loaded += BtnPrint_Click;
         }
 
         /// <summary>A recorded sale: the lines of the voucher detail and the sale row chosen in the report.</summary>
@@ -55,8 +56,8 @@ namespace ZaltaLio.Form
             Lines = voucher.DGDetail.Items.OfType<DataRowView>().Select(r => new InvoiceLine(
                 r["name"].ToString(), Num(r["total_quantity"]), r["unit_name"].ToString(), Money(r["price"]),
                 Money(r["totalPrice"]), Convert.ToDecimal(r["foc_quantity"]) > 0 ? Num(r["foc_quantity"]) : null)).ToList();
-            // sale_grand_total is the amount before discount and services, sale_total_amount the amount due.
-            Totals = new() { new("Total", Money(sale["sale_grand_total"])), new("Discount", Money(sale["discount"])),
+            // sale_grand_total is the items plus tax (total_amount - services + discount), sale_total_amount the amount due.
+            Totals = new() { new("Total (incl. Tax)", Money(sale["sale_grand_total"])), new("Discount", Money(sale["discount"])),
                 new("Delivery", Money(sale["services"])), new("Grand Total", Money(sale["sale_total_amount"])),
                 new("Payment", sale["payment_type"].ToString()) };
             Show(panel);

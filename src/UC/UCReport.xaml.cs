@@ -38,6 +38,7 @@ namespace ZaltaLio.UC
                 // Clearing first keeps the host holding exactly one report view.
                 UCReportHost.Children.Clear();
                 UCReportHost.Children.Add(uc);
+                TxtAmt.Effect = TxtAmt2.Effect = null;
             }
         }
 
@@ -46,6 +47,8 @@ namespace ZaltaLio.UC
         {
             UCReportHost.Children.Clear();
             UCReportHost.Children.Add(uc);
+            // The inventory report blurs the totals again on its own load.
+            TxtAmt.Effect = TxtAmt2.Effect = null;
             // Shows the sensitive toggle for admins even on views that need no role.
             BtnShowSensitive.Visibility = Variables.usrRole == "admin" ? Visibility.Visible : Visibility.Collapsed;
         }

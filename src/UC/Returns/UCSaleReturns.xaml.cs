@@ -510,12 +510,12 @@ namespace ZaltaLio.UC.Returns
 
             string getTotalQuery = "SELECT total_amount FROM sales WHERE sale_id = @saleid";
             decimal totalAmount = SQLHelper.ExecuteScalarDecimal(getTotalQuery,
-                            new[] { "@saleid" }, new object[] { saleId }, null);
+                            new[] { "@saleid" }, new object[] { saleId }, tran);
 
 
             string getPaidAmountQuery = "SELECT IFNULL(SUM(payment_amount), 0) FROM customerpayments WHERE sale_id = @saleid";
             decimal paidAmount = SQLHelper.ExecuteScalarDecimal(getPaidAmountQuery,
-                            new[] { "@saleid" }, new object[] { saleId }, null);
+                            new[] { "@saleid" }, new object[] { saleId }, tran);
 
 
             // Example: total 80, payments 80, so the sale becomes 'Paid'. With payments of 79 it

@@ -755,7 +755,7 @@ namespace ZaltaLio.UC.Sales
                                 object[] saleitemValue = {
                             lastid,
                             productId,
-                            outer.NUDQty.Value,
+                            outer.NUDQty.Value - outer.NUDFOC.Value,
                             unitId,
                             0,
                             UIHelper.MoneyToString(outer.TxtPrice.Text)
@@ -856,8 +856,10 @@ namespace ZaltaLio.UC.Sales
                             decimal remainingOldTotal = oldStockInSellingUnit - oldTotal;
 
                             // Calculate quantities for each price
-                            decimal oldPriceQty = Math.Max(Math.Min(outer.NUDQty.Value, remainingOldTotal), 0);
-                            decimal newPriceQty = outer.NUDQty.Value - oldPriceQty;
+                            // The free quantity goes to focsales below, so only the charged part is split.
+                            decimal chargedQty = outer.NUDQty.Value - outer.NUDFOC.Value;
+                            decimal oldPriceQty = Math.Max(Math.Min(chargedQty, remainingOldTotal), 0);
+                            decimal newPriceQty = chargedQty - oldPriceQty;
 
                             // Insert old price sale item (if any)
                             if (oldPriceQty > 0)
@@ -1331,6 +1333,8 @@ namespace ZaltaLio.UC.Sales
             {
                 TxtTax.Text = "0.00";
             }
+            // TxtTax has no TextChanged, so the grand total is recomputed here.
+            TxtDiscount_TextChanged(sender, null);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
