@@ -28,17 +28,17 @@ namespace ZaltaLio
             }
         }
 
-        private static void Bind(ComboBox combo, DataTable dt, string displayMember, string valueMember)
+        private static void Bind(ComboBox combo, System.Collections.IEnumerable items, string displayMember, string valueMember)
         {
             combo.DisplayMemberPath = displayMember;
             combo.SelectedValuePath = valueMember;
-            combo.ItemsSource = dt.DefaultView;
+            combo.ItemsSource = items;
         }
 
         /// <summary>Fills the combo with the query's rows, selecting none.</summary>
         public static void ComboFills(string query, ComboBox combo, string displayMember, string valueMember)
         {
-            Bind(combo, ComboTable(query), displayMember, valueMember);
+            Bind(combo, ComboTable(query).DefaultView, displayMember, valueMember);
         }
 
         /// <summary>
@@ -52,9 +52,7 @@ namespace ZaltaLio
             showAll[valueMember] = null;
             List<object> items = new List<object> { showAll };
             items.AddRange(ComboTable(query).DefaultView.Cast<object>());
-            combo.DisplayMemberPath = displayMember;
-            combo.SelectedValuePath = valueMember;
-            combo.ItemsSource = items;
+            Bind(combo, items, displayMember, valueMember);
         }
     }
 }

@@ -183,11 +183,9 @@ namespace ZaltaLio
             return -1;
         }
 
-        // Id of the row the select finds, else of the row the insert makes.
-        private static int GetOrCreate(string select, string insert, string[] paramNames, object[] values)
+        // Id of the row the insert makes.
+        private static int Insert(string insert, string[] paramNames, object[] values)
         {
-            object id = Scalar(select, null, paramNames, values);
-            if (id != null) return Convert.ToInt32(id);
             return Run<int>(null, con =>
             {
                 using (MySqlCommand cmd = Command(insert, con, null, paramNames, values))
@@ -196,6 +194,13 @@ namespace ZaltaLio
                     return (int)cmd.LastInsertedId;
                 }
             });
+        }
+
+        // Id of the row the select finds, else of the row the insert makes.
+        private static int GetOrCreate(string select, string insert, string[] paramNames, object[] values)
+        {
+            object id = Scalar(select, null, paramNames, values);
+            return id != null ? Convert.ToInt32(id) : Insert(insert, paramNames, values);
         }
 
         public static int GetSupplierId(string supplierName)
@@ -234,15 +239,8 @@ namespace ZaltaLio
         /// <summary>A paid order of today; its purchase_code comes from the database.</summary>
         public static int CreatePurchaseOrder(int supplierId)
         {
-            return Run<int>(null, con =>
-            {
-                using (MySqlCommand cmd = Command("INSERT INTO purchaseorders (supplier_id, order_date, status, remaining_balance) VALUES (@sid, @date, 'Paid', 0)",
-                    con, null, new[] { "@sid", "@date" }, new object[] { supplierId, DateTime.Today }))
-                {
-                    cmd.ExecuteNonQuery();
-                    return (int)cmd.LastInsertedId;
-                }
-            });
+            return Insert("INSERT INTO purchaseorders (supplier_id, order_date, status, remaining_balance) VALUES (@sid, @date, 'Paid', 0)",
+                new[] { "@sid", "@date" }, new object[] { supplierId, DateTime.Today });
         }
 
         public static void AddSupplierPayment(int supplierId, int purchaseOrderId, decimal amount)

@@ -124,15 +124,15 @@ namespace ZaltaLio.Classes
                     // Each column that binds a field gets its header and, under it, that field of
                     // every row; columns that bind nothing, such as buttons, are skipped.
                     var fields = dataGrid.Columns.OfType<DataGridBoundColumn>()
-                        .Where(c => (c.Binding as System.Windows.Data.Binding)?.Path != null).ToList();
+                        .Select(c => (c.Header, Path: (c.Binding as System.Windows.Data.Binding)?.Path?.Path))
+                        .Where(c => c.Path != null).ToList();
                     for (int i = 0; i < fields.Count; i++)
                     {
                         var header = fields[i].Header?.ToString() ?? $"Column {i + 1}";
                         worksheet.Cell(1, i + 1).Value = header;
-                        string field = ((System.Windows.Data.Binding)fields[i].Binding).Path.Path;
                         for (int row = 0; row < dataTable.Rows.Count; row++)
                         {
-                            worksheet.Cell(row + 2, i + 1).Value = dataTable.Rows[row][field]?.ToString() ?? string.Empty;
+                            worksheet.Cell(row + 2, i + 1).Value = dataTable.Rows[row][fields[i].Path]?.ToString() ?? string.Empty;
                         }
                     }
 
