@@ -36,7 +36,7 @@ namespace ZaltaLio.Form
         /// </summary>
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView selectedRow = (DataRowView)DGPurchase.CurrentItem;
+            DataRowView selectedRow = (DataRowView)((FrameworkElement)sender).DataContext;
             int productId = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
 
             string price = string.Empty;

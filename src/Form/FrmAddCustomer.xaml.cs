@@ -71,9 +71,16 @@ namespace ZaltaLio.Form
                 this.DragMove();
             }
         }
-        private void BtnSave_Click(object sender, RoutedEventArgs e)
+        private async void BtnSave_Click(object sender, RoutedEventArgs e)
         {
-            SaveCustomer();
+            try
+            {
+                await SaveCustomer();
+            }
+            catch (Exception ex)
+            {
+                notiman.Show("Error", ex.Message, NotificationType.Error);
+            }
         }
         /// <summary>
         /// EditID of zero means insert, any other value updates that customer id.

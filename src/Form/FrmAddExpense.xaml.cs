@@ -23,9 +23,9 @@ namespace ZaltaLio.Form
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
-            // When name or amount is empty nothing is saved, but the grid still reloads and the
-            // window closes.
-            if (TxtName.Text != string.Empty && TxtCost.Text != string.Empty)
+            // When name, amount or date is empty nothing is saved, but the grid still reloads and
+            // the window closes.
+            if (TxtName.Text != string.Empty && TxtCost.Text != string.Empty && DPExpense.SelectedDate != null)
             {
                 string qry = string.Empty;
 
@@ -41,7 +41,7 @@ namespace ZaltaLio.Form
 
                 string[] var = new string[] { "@date", "@name", "@amount", "@remark" };
                 // The amount is passed as its digit-only text; the date value comes from the
-                // picker, which Window_Loaded always fills.
+                // picker, which Window_Loaded fills and the check above requires.
                 object[] data = new object[] { DPExpense.SelectedDate.Value, TxtName.Text, TxtCost.Text, TxtRemark.Text };
 
                 SQLHelper.InsertAndUpdateQuery(qry, var, data);

@@ -56,8 +56,9 @@ namespace ZaltaLio.Form
                     SQLHelper.InsertAndUpdateQuery(qry, fldName, varName);
                 }
 
-                // The fields are cleared so the next product can be entered when the window stays
-                // open.
+                // The fields are cleared and EditID reset so the next product is entered as a new
+                // one when the window stays open.
+                _ucProducts.EditID = 0;
                 TxtName.Clear();
                 TxtPrice.Clear();
                 TxtWPrice.Clear();

@@ -106,6 +106,11 @@ namespace ZaltaLio.Form
                     object[] data = { TxtName.Text, TxtCost.Text, 0, 0, time_id, service_cid };
                     SQLHelper.InsertAndUpdateQuery(qry, paramName, data);
                 }
+                else if (EditID == 0)
+                {
+                    notiman.Show("Error", "အမည်တူရှိနေပါသည်။ အခြားအမည်ပြောင်းလဲပါ။", NotificationType.Error);
+                    return;
+                }
                 else
                 {
                     string qry = "UPDATE products SET name=@name, price=@price WHERE product_id=@editId";

@@ -118,6 +118,7 @@ namespace ZaltaLio.Form
                     || !TryFormatPrice(TxtUnitWPrice.Text, out string unitWPrice)
                     || !TryFormatPrice(TxtUnitW2Price.Text, out string unitW2Price))
                     return;
+                string rate = NUDRate.Value.ToString(CultureInfo.InvariantCulture);
                 // One conversion per product and source unit. An existing one is overwritten,
                 // otherwise a new one is added.
                 string checkQuery = $"SELECT COUNT(*) FROM unitconversions WHERE product_id = {_ProductID} AND from_unit_id = {ComboFromUnit.SelectedValue};";
@@ -126,7 +127,7 @@ namespace ZaltaLio.Form
                 {
                     // Updating leaves inventory untouched, since the stock row for this unit was
                     // created with the first insert.
-                    string updateQuery = $@"UPDATE unitconversions SET conversion_rate = {NUDRate.Value}, unit_price = {unitPrice},unit_wprice = {unitWPrice} ,unit_w2price = {unitW2Price}
+                    string updateQuery = $@"UPDATE unitconversions SET conversion_rate = {rate}, unit_price = {unitPrice},unit_wprice = {unitWPrice} ,unit_w2price = {unitW2Price}
                                           WHERE product_id = {_ProductID} AND from_unit_id = {ComboFromUnit.SelectedValue};";
                     SQLHelper.ExeQuery(updateQuery);
                 }
@@ -138,7 +139,7 @@ namespace ZaltaLio.Form
                                 VALUES ({_ProductID}, 
                                         {ComboFromUnit.SelectedValue}, 
                                         (SELECT unit_id FROM products WHERE product_id =   {_ProductID}), 
-                                        {NUDRate.Value},{unitPrice},{unitWPrice},{unitW2Price});";
+                                        {rate},{unitPrice},{unitWPrice},{unitW2Price});";
                    SQLHelper.ExeQuery(insertQuery);
                     // Each new unit gets an empty stock row, with quantity zero and no expiry.
                     string insertInventoryQuery = $@"INSERT INTO inventory (product_id, quantity, unit_id, expiry_date, warning_days) 

@@ -29,8 +29,8 @@ namespace ZaltaLio.Form
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
-            // Uses the row of the button that was clicked, which the grid makes its current item.
-            System.Data.DataRowView selectedRow = (System.Data.DataRowView)DGPurchase.CurrentItem;
+            // Uses the row of the button that was clicked, whatever the grid's current item is.
+            System.Data.DataRowView selectedRow = (System.Data.DataRowView)((FrameworkElement)sender).DataContext;
             int productID = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
             decimal stockQty = Convert.ToDecimal(selectedRow.Row.ItemArray[3]);
             // With no stock left the product is refused and nothing is added.

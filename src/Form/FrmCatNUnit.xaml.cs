@@ -22,8 +22,8 @@ namespace ZaltaLio.Form
         UCProducts _ucProducts;
         /// <summary>
         /// Shared by every instance and by both tabs. 0 means "insert a new entry"; any other value
-        /// is the id of the row being renamed. Every save path resets it to 0, so a leftover id
-        /// from one tab must not reach the other.
+        /// is the id of the row being renamed. Every save path and every tab switch resets it to 0,
+        /// so a leftover id from one tab does not reach the other.
         /// </summary>
         public static int EditID;
         public FrmCatNUnit(UCProducts uCProducts)
@@ -136,12 +136,12 @@ namespace ZaltaLio.Form
         }
 
         /// <summary>
-        /// Reads DGCat.CurrentItem regardless of the active tab, and takes the id from column 1 and
+        /// Reads the current item of the active tab's grid, and takes the id from column 1 and
         /// the name from column 2 of the row.
         /// </summary>
         private void AddActionButtons_Click (object sender, EventArgs e)
         {
-            DataGrid dataGrid = DGCat;
+            DataGrid dataGrid = TabCatAndUnit.SelectedIndex == 0 ? DGCat : DGUnit;
             System.Data.DataRowView? c = (System.Data.DataRowView?)dataGrid.CurrentItem;
             Button? clickedButton = sender as Button;
             if (c != null)
@@ -217,10 +217,17 @@ namespace ZaltaLio.Form
 
         /// <summary>
         /// SelectionChanged can fire during InitializeComponent, before both grids exist. The null
-        /// check guards the visibility swap, but DGLoad still runs.
+        /// check guards the visibility swap, but DGLoad still runs. A rename started on the other
+        /// tab is dropped, with its text.
         /// </summary>
         private void TabCatAndUnit_SelectionChanged (object sender, SelectionChangedEventArgs e)
         {
+            if (EditID != 0)
+            {
+                EditID = 0;
+                TxtCat?.Clear();
+                TxtUnit?.Clear();
+            }
             if (DGCat != null && DGUnit != null)
             {
                 if (TabCatAndUnit.SelectedIndex == 0)
@@ -254,12 +261,12 @@ namespace ZaltaLio.Form
         }
 
         /// <summary>
-        /// The grid's rows are DataRowViews over the SELECT result, where column 0 is category_id
-        /// and column 1 is category_name. The ItemArray indices used here are taken as they stand.
+        /// The button's row is a DataRowView over DGFill's table, where column 0 is "No", column 1
+        /// category_id and column 2 category_name.
         /// </summary>
         private void BtnGridEdit_Click (object sender, RoutedEventArgs e)
         {
-            System.Data.DataRowView c = (System.Data.DataRowView)DGCat.CurrentItem;
+            System.Data.DataRowView c = (System.Data.DataRowView)((FrameworkElement)sender).DataContext;
             EditID = Convert.ToInt32(c.Row.ItemArray[1]);
             TxtCat.Text = c.Row.ItemArray[2].ToString();
         }
@@ -271,7 +278,7 @@ namespace ZaltaLio.Form
         /// </summary>
         private void BtnGridDel_Click (object sender, RoutedEventArgs e)
         {
-            System.Data.DataRowView c = (System.Data.DataRowView)DGCat.CurrentItem;
+            System.Data.DataRowView c = (System.Data.DataRowView)((FrameworkElement)sender).DataContext;
             string query = $"DELETE From categories WHERE category_id={c.Row.ItemArray[1]}";
             MessageBoxResult result = System.Windows.MessageBox.Show ("Are you sure you want to delete this item?", "Delete Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Warning);
             if (result == MessageBoxResult.Yes)
@@ -294,7 +301,7 @@ namespace ZaltaLio.Form
         /// </summary>
         private void BtnUnitDel_Click (object sender, RoutedEventArgs e)
         {
-            System.Data.DataRowView c = (System.Data.DataRowView)DGUnit.CurrentItem;
+            System.Data.DataRowView c = (System.Data.DataRowView)((FrameworkElement)sender).DataContext;
             string query = $"DELETE From units WHERE unit_id={c.Row.ItemArray[1]}";
             MessageBoxResult result = System.Windows.MessageBox.Show("Are you sure you want to delete this item?", "Delete Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Warning);
             if (result == MessageBoxResult.Yes)
@@ -313,7 +320,7 @@ namespace ZaltaLio.Form
 
         private void BtnUnitEdit_Click (object sender, RoutedEventArgs e)
         {
-            System.Data.DataRowView c = (System.Data.DataRowView)DGUnit.CurrentItem;
+            System.Data.DataRowView c = (System.Data.DataRowView)((FrameworkElement)sender).DataContext;
             EditID = Convert.ToInt32(c.Row.ItemArray[1]);
             TxtUnit.Text = c.Row.ItemArray[2].ToString();
         }

@@ -46,14 +46,18 @@ namespace ZaltaLio.Form
 
 
         /// <summary>
-        /// Does nothing on blank text or an amount ≤ 0. A non-numeric amount throws before the
-        /// transaction starts, so that error is not caught. The balance change and its payment row
-        /// are committed or rolled back together.
+        /// Does nothing on blank text or an amount ≤ 0. Myanmar digits are read as digits; any other
+        /// non-numeric amount is refused with an error before the transaction starts. The balance
+        /// change and its payment row are committed or rolled back together.
         /// </summary>
         private void PayCredit()
         {
             if (string.IsNullOrWhiteSpace(TxtAddAmt.Text)) return;
-            decimal amount = Convert.ToDecimal(TxtAddAmt.Text);
+            if (!decimal.TryParse(UIHelper.ConvertUnicodeToEnglish(TxtAddAmt.Text), out decimal amount))
+            {
+                notiman.Show("Error", "မှားယွင်းနေပါသည်", NotificationType.Error);
+                return;
+            }
             if (amount <= 0) return;
 
             string comment = TxtComment.Text?.Trim() ?? string.Empty;

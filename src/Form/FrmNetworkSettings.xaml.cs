@@ -41,10 +41,14 @@ namespace ZaltaLio.Form
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
+            // An empty or non-numeric port is refused before any setting changes.
+            if (!int.TryParse(TxtPort.Text, out int port))
+            {
+                notiman.Show("Error", "Port must be a number!", NotificationType.Error);
+                return;
+            }
             Properties.Settings.Default.ServerAddress = TxtSrvName.Text;
-            // Convert.ToInt32 throws on non-numeric text before anything is saved, so nothing
-            // changes. Empty text becomes 0.
-            Properties.Settings.Default.Port = Convert.ToInt32(TxtPort.Text);
+            Properties.Settings.Default.Port = port;
             Properties.Settings.Default.dbUsrName = TxtUsrName.Text;
             Properties.Settings.Default.dbPasswd = TxtPassword.Password;
             Properties.Settings.Default.DBName = TxtDBName.Text;

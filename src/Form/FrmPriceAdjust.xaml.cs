@@ -75,8 +75,8 @@ namespace ZaltaLio.Form
         /// </summary>
         public void UpdatePrices(decimal percentage, bool isAllProducts, int? categoryId, int? supplierId, bool isIncrease)
         {
-            // Calculate the amount to be added or subtracted
-            decimal multiplier = isIncrease ? (1 + percentage / 100) : (1 - percentage / 100);
+            // Calculate the amount to be added or subtracted, written with a dot for the SQL text
+            string multiplier = (isIncrease ? (1 + percentage / 100) : (1 - percentage / 100)).ToString(System.Globalization.CultureInfo.InvariantCulture);
             // Prepare the WHERE clause based on whether isAllProducts is true or not
             string whereClause;
 

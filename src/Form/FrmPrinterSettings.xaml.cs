@@ -51,6 +51,11 @@ namespace ZaltaLio.Form
             // Set the selected printer as the default printer
             bool isDefault = SetDefaultPrinter(ComboPrinters.Text);
             Properties.Settings.Default.Save();
+            if (!isDefault)
+            {
+                noman.Show("Error", "The printer could not be set as the default printer!", NotificationType.Error);
+                return;
+            }
 
 
             noman.Show("Success", "Success", NotificationType.Success);

@@ -117,7 +117,7 @@ namespace ZaltaLio.Form
 
         private void BtnAddtoCart_Click(object sender, RoutedEventArgs e)
         {
-            if(string.IsNullOrEmpty(TxtName.Text) || string.IsNullOrEmpty(ComboCat.Text) || string.IsNullOrEmpty(ComboUnit.Text) || string.IsNullOrEmpty(TxtQty.Text) || string.IsNullOrEmpty(TxtUnitPrice.Text) || string.IsNullOrEmpty(TxtPrice.Text) || string.IsNullOrEmpty(ComboSupplier.Text))
+            if(string.IsNullOrEmpty(TxtName.Text) || string.IsNullOrEmpty(ComboCat.Text) || string.IsNullOrEmpty(ComboUnit.Text) || string.IsNullOrEmpty(TxtQty.Text) || string.IsNullOrEmpty(TxtUnitPrice.Text) || string.IsNullOrEmpty(TxtPrice.Text) || string.IsNullOrEmpty(TxtWPrice.Text) || string.IsNullOrEmpty(TxtW2Price.Text) || string.IsNullOrEmpty(ComboSupplier.Text))
             {
                 notiman.Show("Error", "လိုအပ်သည့်အချက်အလက်များဖြည့်သွင်းပါ", NotificationType.Error);
                 return;
