@@ -29,6 +29,12 @@ namespace ZaltaLio.Form
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
+            // Nothing is written without an order date; the picker can be cleared.
+            if (!DPOrder.SelectedDate.HasValue)
+            {
+                notiman.Show("Error", "ရက်စွဲရွေးချယ်ပါ", NotificationType.Error);
+                return;
+            }
 
             // Nothing is written unless a supplier is chosen. The message asks the user to choose
             // a supplier or enter a name.
@@ -40,8 +46,7 @@ namespace ZaltaLio.Form
                 {
                     string query2 = "INSERT INTO purchaseorders (supplier_id,order_date,  status) VALUES (@supplier,@orderdate,@status)";
                     string[] fldName5 = { "@supplier", "@orderdate", "@status" };
-                    // The ! assumes a date is set. Window_Loaded fills it with today, but if the
-                    // user clears the picker, .Value throws.
+                    // The ! holds: a cleared date picker has returned above.
                     object[] varName5 = { ComboSupplier.SelectedValue, DPOrder.SelectedDate!.Value, "Pending" };
                     SQLHelper.InsertAndUpdateQuery(query2, fldName5, varName5);
 
@@ -121,15 +126,15 @@ namespace ZaltaLio.Form
             SQLHelper.ComboFills(qry, ComboSupplier, "supplier_name", "supplier_id");
         }
 
-        private void BtnSavePurchase_Click(object sender, RoutedEventArgs e)
+        private async void BtnSavePurchase_Click(object sender, RoutedEventArgs e)
         {
 
-            if (ComboSupplier.SelectedValue != null)
+            if (ComboSupplier.SelectedValue != null && DPOrder.SelectedDate.HasValue)
             {
                 string query2 = $"UPDATE purchaseorders SET supplier_id=@supplier, order_date=@orderdate WHERE purchase_order_id=@purchaseorderID";
                 string[] fldName5 = { "@supplier", "@orderdate", "@purchaseorderID" };
                 object[] varName5 = { ComboSupplier.SelectedValue, DPOrder.SelectedDate, _ucPurchase.EditID };
-                SQLHelper.InsertAndUpdateQueryAsync(query2, fldName5, varName5);
+                await SQLHelper.InsertAndUpdateQueryAsync(query2, fldName5, varName5);
 
                 // The reload keeps the current search text and starts again at page 1.
                 _ucPurchase.DGLoad(_ucPurchase.TxtSearch.Text, 1, Properties.Settings.Default.RowCount);

@@ -108,7 +108,7 @@ namespace ZaltaLio.Form
                 wprice,
                 w2price,
                 DPExpiry.SelectedDate.HasValue ? DPExpiry.SelectedDate.Value.ToString("yyyy-MM-dd") : null,
-                NUDWarningDay.Text
+                string.IsNullOrWhiteSpace(NUDWarningDay.Text) ? "0" : NUDWarningDay.Text
             };
             _dt.Rows.Add(rows);
         }
@@ -192,7 +192,7 @@ namespace ZaltaLio.Form
             if (!string.IsNullOrEmpty(eDate))
             {
                 string? checkquery = string.Empty;
-                if (NUDWarningDay.Text != "0.00" || NUDWarningDay.Text != string.Empty)
+                if (eday != 0)
                 {
                     checkquery = "UPDATE inventory SET product_id=@pid, " +
                                     "unit_id=@uid, " +
@@ -353,20 +353,18 @@ namespace ZaltaLio.Form
 
         private void BtnCloseForm_Click(object sender, RoutedEventArgs e)
         {
-            // Items are written before the order status and payment, so the rows exist even if
-            // SaveandClose then refuses for a missing total or status.
-            InsertDTtoDb();
+            // SaveandClose writes the items together with the order status and payment, so a save
+            // refused for a missing total or status writes nothing and keeps the order id.
             SaveandClose();
-            // The order id is cleared after saving.
-            _poID = 0;
         }
 
         void SaveandClose()
         {
-            // Both the status write and the payment or balance write require a non-empty total and
-            // a chosen status. Otherwise the window stays open with an error.
+            // The items, the status write and the payment or balance write require a non-empty
+            // total and a chosen status. Otherwise the window stays open with an error.
             if (TxtTotalPrice.Text != string.Empty && ComboStatus.SelectedValue != null)
             {
+                InsertDTtoDb();
                 string query = "UPDATE purchaseorders SET " +
                     "status = @status WHERE purchase_order_id= @poid";
                 SQLHelper.InsertAndUpdateQuery(query, new[] { "@status", "@poid" }, new object[] { ComboStatus.SelectedValue, _poID });
@@ -396,6 +394,8 @@ namespace ZaltaLio.Form
 
                 _ucPurchase.DGLoad(string.Empty, 1, Properties.Settings.Default.RowCount);
                 this.Close();
+                // The order id is cleared after saving.
+                _poID = 0;
             }
             else
             {
@@ -600,18 +600,24 @@ namespace ZaltaLio.Form
                 notiMan.Show("Error", "Cannot delete items from an existing purchase order.", NotificationType.Error);
                 return;
             }
-            var rowView = (System.Data.DataRowView)DGPurchase.CurrentItem;
+            // The row is the one whose delete button was pressed, as the grid's current item may be
+            // none or another row.
+            var rowView = (sender as FrameworkElement)?.DataContext as DataRowView;
+            if (rowView == null) return;
 
             // Deleting a row that was only added, never accepted, removes it from _dt entirely, so
             // the renumbering below sees only the remaining rows.
             rowView.Row.Delete();
 
             int counter = 1;
+            decimal totalPrice = 0;
             foreach (DataRow row in _dt.Rows)
             {
                 row["No"] = counter++;
+                totalPrice += Convert.ToDecimal(row["quantity"]) * Convert.ToDecimal(row["unit_price"]);
             }
             DGPurchase.ItemsSource = _dt.DefaultView;
+            TxtTotalPrice.Text = totalPrice.ToString();
         }
 
         private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
@@ -628,11 +634,15 @@ namespace ZaltaLio.Form
             {
                 //proc id
                 ComboProduct.SelectedValue = rowView["product_id"];
+                // Picking the product queues its lookup at Background priority, which refills the
+                // units and prices from the database; the row's own values are set after it has run.
+                await System.Windows.Threading.Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.ContextIdle);
                 TxtQty.Text = rowView["quantity"].ToString();
                 ComboUnit.SelectedValue = rowView["unit_id"];
                 TxtPrice.Text = rowView["unit_price"].ToString();
                 TxtSellPrice.Text = rowView["selling_price"].ToString();
                 TxtWSalePrice.Text = rowView["wselling_price"].ToString();
+                TxtW2SalePrice.Text = rowView["w2selling_price"].ToString();
                 // The expiry is set only when the stored string parses. A row without an expiry
                 // leaves the picker's current date as it is.
                 if (DateTime.TryParse(rowView["expiry_date"].ToString(), out DateTime dtExp))

@@ -171,9 +171,11 @@ public partial class FrmStockImportExcel : Window
                                 ? quantity * price : 0;
                         });
 
-                        // The payment is recorded before any item is inserted. A row that later
-                        // fails inside the loop is still counted in this total.
+                        // The payment is recorded before any item is inserted. If a row later
+                        // fails before its item is written, the payment is set after the loop to
+                        // the items actually recorded.
                         SQLHelper.AddSupplierPayment(supplierId, purchaseOrderId, totalAmount);
+                        decimal recordedAmount = 0;
 
                         foreach (var row in supplierGroup)
                         {
@@ -203,6 +205,7 @@ public partial class FrmStockImportExcel : Window
                                 // The expiry is passed as a "yyyy-MM-dd" string, or null when
                                 // there is none.
                                 SQLHelper.AddPurchaseOrderItem(purchaseOrderId, productId, buyingPrice, unitId, quantityToAdd, expiryDate?.ToString("yyyy-MM-dd"));
+                                recordedAmount += quantityToAdd * buyingPrice;
                                 SQLHelper.UpdateInventory(productId, expiryDate?.ToString("yyyy-MM-dd"), beforeTime);
 
                                 // The counter only advances for rows that succeed, so after a
@@ -217,6 +220,12 @@ public partial class FrmStockImportExcel : Window
                                     notiman.Show("Error", $"Error processing row {row.RowNumber()}: {rowEx.Message}", NotificationType.Error);
                                 });
                             }
+                        }
+
+                        if (recordedAmount != totalAmount)
+                        {
+                            SQLHelper.InsertAndUpdateQuery("UPDATE supplierpayments SET payment_amount = @amount WHERE purchase_order_id = @poid",
+                                new[] { "@amount", "@poid" }, new object[] { recordedAmount, purchaseOrderId });
                         }
                     }
                 }

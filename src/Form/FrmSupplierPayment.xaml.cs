@@ -59,6 +59,11 @@ namespace ZaltaLio.Form
                 TxtAddAmt.IsEnabled = false;
                 BtnSave.IsEnabled=false;
             }
+            else
+            {
+                TxtAddAmt.IsEnabled = true;
+                BtnSave.IsEnabled = true;
+            }
         }
 
         /// <summary>
@@ -92,7 +97,7 @@ namespace ZaltaLio.Form
         /// Spreads the amount over pending orders, lowest purchase_order_id first. Example: 150
         /// against balances 100 and 80 leaves 0 (Paid) and 30 (Pending).
         /// </summary>
-        public void ApplyPayment(int supplierId, decimal paymentAmount, DateTime paymentDate)
+        public bool ApplyPayment(int supplierId, decimal paymentAmount, DateTime paymentDate)
         {
             // Fetch pending purchase orders for the supplier
             string qry = $@"SELECT purchase_order_id, 
@@ -135,6 +140,8 @@ namespace ZaltaLio.Form
                 // counted in this row.
                 InsertSupplierPayment(supplierId, null, originalPaymentAmount, paymentDate); // PurchaseOrderID is null for the entire payment
             }
+            // False when no pending order took any of it, so nothing was recorded.
+            return originalPaymentAmount > paymentAmount;
         }
 
         private void UpdatePurchaseOrderStatus(int purchaseOrderId, decimal remainingBalance, string status)
@@ -209,9 +216,12 @@ namespace ZaltaLio.Form
             // Reattach the event handler
             TxtAddAmt.TextChanged += TxtAddAmt_TextChanged;
 
-            // Throws if TxtRemain does not hold a number. TxtRemain can be edited, so this can
-            // fail while the user is typing.
-            decimal remaining = decimal.Parse(TxtRemain.Text);
+            // TxtRemain can be edited, so it may not hold a number while the user is typing.
+            if (!decimal.TryParse(TxtRemain.Text, out decimal remaining))
+            {
+                notiman.Show("Error", "မှားယွင်းနေပါသည်", Notification.Wpf.NotificationType.Error);
+                return;
+            }
             // Validate the input
             decimal paymentAmount;
             if (decimal.TryParse(TxtAddAmt.Text, out paymentAmount))
@@ -241,7 +251,11 @@ namespace ZaltaLio.Form
             // cannot parse.
             if (TxtAddAmt.Text != string.Empty)
             {
-                ApplyPayment(_supId, Convert.ToDecimal(TxtAddAmt.Text), DateTime.Now.Date);
+                if (!ApplyPayment(_supId, Convert.ToDecimal(TxtAddAmt.Text), DateTime.Now.Date))
+                {
+                    notiman.Show("Error", "No payment was recorded: no pending purchase order took this amount.", Notification.Wpf.NotificationType.Error);
+                    return;
+                }
                 notiman.Show("Success", "Success", Notification.Wpf.NotificationType.Success);
                 // Setting this raises TextChanged, which runs the balance check against the old
                 // balance.
