@@ -192,7 +192,7 @@ namespace ZaltaLio.Form
             if (!string.IsNullOrEmpty(eDate))
             {
                 string? checkquery = string.Empty;
-                if (eday != 0)
+                if (NUDWarningDay.Text != "0.00" || NUDWarningDay.Text != string.Empty)
                 {
                     checkquery = "UPDATE inventory SET product_id=@pid, " +
                                     "unit_id=@uid, " +
