@@ -45,8 +45,7 @@ namespace ZaltaLio.Classes
             // below throws.
             IEnumerable<InventoryItem> items = dataGrid.ItemsSource as IEnumerable<InventoryItem>;
 
-            // Everything is drawn on one page with no page break. Rows past the bottom edge are
-            // cut off.
+            // Rows that would pass the bottom margin go on a new page, as does the total.
             foreach (var row in items)
             {
                 // Draw each item row
@@ -58,6 +57,14 @@ namespace ZaltaLio.Classes
                 gfx.DrawString(row.SoldQuantity.ToString(), textFont, XBrushes.Black, new XPoint(350, yPos));
                 gfx.DrawString(row.RemainQuantity.ToString(), textFont, XBrushes.Black, new XPoint(450, yPos));
                 yPos += 20; // Move down for the next row
+                // The next row, or the line and total below, would pass the bottom margin.
+                if (yPos > page.Height.Point - 70)
+                {
+                    gfx.Dispose();
+                    page = document.AddPage();
+                    gfx = XGraphics.FromPdfPage(page);
+                    yPos = 40;
+                }
             }
 
             // Draw a line at the end of the rows

@@ -109,6 +109,7 @@ namespace ZaltaLio.UC.Reports
 
 
         DataTable _inventoryDataTable;
+        int _loadVersion;
         /// <summary>
         /// Reloads the grid and both totals. This runs on every filter or search change, so typing
         /// in the search box queries the database on each keystroke.
@@ -272,7 +273,11 @@ namespace ZaltaLio.UC.Reports
 
             // The totals are computed after the grid is filled. They query the whole inventory and
             // ignore the filters above.
-            _inventoryDataTable = await SQLHelper.DGFillAsync(qry);
+            int loadVersion = ++_loadVersion;
+            var dt = await SQLHelper.DGFillAsync(qry);
+            // A newer load has started meanwhile, so this older result is dropped.
+            if (loadVersion != _loadVersion) return;
+            _inventoryDataTable = dt;
             DGInventory.ItemsSource = _inventoryDataTable.DefaultView;
             totalLoad();
             totalProfit();

@@ -111,12 +111,13 @@ FROM (
                             ) AS unique_sales
                             JOIN sales s ON unique_sales.sale_id = s.sale_id 
                             JOIN products p ON unique_sales.product_id = p.product_id";
-            // FOC ignores the paid-status filter and does not exclude cancelled sales, unlike the
-            // sales and services totals.
+            // FOC ignores the paid-status filter, unlike the sales and services totals. Cancelled
+            // sales are excluded as there.
             List<string> focWhere = new List<string>();
             focWhere.Add(DPFrom.SelectedDate != null ? $" DATE(s.sale_date) >= '{DPFrom.SelectedDate.Value:yyyy-MM-dd}'" : "");
             focWhere.Add(DPTo.SelectedDate != null ? $" DATE(s.sale_date) <= '{DPTo.SelectedDate.Value:yyyy-MM-dd}'" : "");
             focWhere.Add(ComboCat.SelectedValue != null ? $"p.category_id = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboCat.SelectedValue.ToString())}'" : "");
+            focWhere.Add("s.status <> 'Cancelled'");
 
             var filteredFocWhere = focWhere.Where(c => !string.IsNullOrEmpty(c));
             string foc = focsql + (filteredFocWhere.Any() ? " WHERE " + string.Join(" AND ", filteredFocWhere) : "");

@@ -15,6 +15,7 @@ namespace ZaltaLio.UC.Reports
     {
         private UCReport _ucReport;
         private DataTable _purchaseDT;
+        private int _loadVersion;
 
         public UCRPPurchase(UCReport ucReport)
         {
@@ -118,16 +119,6 @@ namespace ZaltaLio.UC.Reports
             INNER JOIN purchaseorderitems ON purchaseorders.purchase_order_id = purchaseorderitems.purchase_order_id 
         ";
 
-            // The products table is joined only for a product-name search, so that `products.name`
-            // in the WHERE clause resolves. Each item has a single product, so this join does not
-            // change the per-order totals.
-            if (ComboSearchType.SelectedIndex == 1)
-            {
-                query += @"
-            INNER JOIN products ON purchaseorderitems.product_id = products.product_id 
-            ";
-            }
-
             // `DATE()` drops the time part, so an order placed at any hour on the "to" day is
             // still counted. The `yyyy-MM-dd` format matches MySQL's date literal form. For
             // example, with from and to both set to the same day, all of that day's orders are
@@ -151,7 +142,9 @@ namespace ZaltaLio.UC.Reports
                 }
                 else if (ComboSearchType.SelectedIndex == 1)
                 {
-                    searchTextCondition = ("products.name LIKE '%" + EscapeSqlText(TxtSearch.Text) + "%'");
+                    // The product is matched in a subquery, so the order keeps all its lines and
+                    // its whole total.
+                    searchTextCondition = ("EXISTS (SELECT 1 FROM purchaseorderitems poi JOIN products ON poi.product_id = products.product_id WHERE poi.purchase_order_id = purchaseorders.purchase_order_id AND products.name LIKE '%" + EscapeSqlText(TxtSearch.Text) + "%')");
                 }                              
             }
 
@@ -176,7 +169,11 @@ namespace ZaltaLio.UC.Reports
             purchaseorders.status
     ";
 
-            _purchaseDT = await SQLHelper.DGFillAsync(query);
+            int loadVersion = ++_loadVersion;
+            var dt = await SQLHelper.DGFillAsync(query);
+            // A newer load has started meanwhile, so this older result is dropped.
+            if (loadVersion != _loadVersion) return;
+            _purchaseDT = dt;
             // `_purchaseDT` is kept so the Excel export works on the same table the grid shows.
             DGPurchaseOrderReport.ItemsSource = _purchaseDT.DefaultView;
             LoadTotal();
@@ -218,7 +215,9 @@ namespace ZaltaLio.UC.Reports
 
         private void BtnDetails_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView dataRowView = (DataRowView)DGPurchaseOrderReport.CurrentItem;
+            // The clicked button's own row, since the click does not move CurrentItem to it.
+            DataRowView dataRowView = ((FrameworkElement)sender).DataContext as DataRowView;
+            if (dataRowView == null) return;
             var row = dataRowView.Row;
             var item = Convert.ToInt32(row.ItemArray[1]);
 

@@ -20,6 +20,7 @@ namespace ZaltaLio.UC.Reports
     {
         UCReport _ucReport;
         DataTable _wasteDT;
+        int _loadVersion;
         
         public UCRPWaste(UCReport ucReport)
         {
@@ -51,8 +52,8 @@ namespace ZaltaLio.UC.Reports
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Setting the two dates below fires their change handlers, so the grid reloads with
-            // today's range. DGLoad calls are not awaited and can overlap, and whichever finishes
-            // last fills the grid.
+            // today's range. DGLoad calls are not awaited and can overlap; only the latest one
+            // fills the grid.
             DGLoad();
             ComboLoad();
 
@@ -101,7 +102,11 @@ namespace ZaltaLio.UC.Reports
                 qry += "WHERE " + string.Join(" AND ", conditions) + " ";
             }
 
-            _wasteDT = await SQLHelper.DGFillAsync(qry);
+            int loadVersion = ++_loadVersion;
+            var dt = await SQLHelper.DGFillAsync(qry);
+            // A newer load has started meanwhile, so this older result is dropped.
+            if (loadVersion != _loadVersion) return;
+            _wasteDT = dt;
             DGWaste.ItemsSource = _wasteDT.DefaultView;
 
             TotalLoad();

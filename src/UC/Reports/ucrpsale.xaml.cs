@@ -19,6 +19,7 @@ public partial class UCRPSale : UserControl
 {
     UCReport _ucReport;
     private DataTable _SaleDT;
+    private int _loadVersion;
     public UCRPSale(UCReport ucReport)
     {
         InitializeComponent();
@@ -238,7 +239,11 @@ public partial class UCRPSale : UserControl
                 servicefees.service_value, 
                 sales.status;
         ";
-        _SaleDT = await SQLHelper.DGFillAsync(qry);
+        int loadVersion = ++_loadVersion;
+        var dt = await SQLHelper.DGFillAsync(qry);
+        // A newer load of either report type has started meanwhile, so this older result is dropped.
+        if (loadVersion != _loadVersion) return;
+        _SaleDT = dt;
         DGPurchaseOrderReport.ItemsSource = _SaleDT.DefaultView;
         // LoadTotal and the chart read DGPurchaseOrderReport.Items, so they must run after
         // ItemsSource is replaced.
@@ -310,7 +315,9 @@ public partial class UCRPSale : UserControl
 
     private void BtnDetails_Click(object sender, RoutedEventArgs e)
     {
-        DataRowView selectedRow = (DataRowView)DGPurchaseOrderReport.CurrentItem;
+        // The clicked button's own row, since the click does not move CurrentItem to it.
+        DataRowView selectedRow = ((FrameworkElement)sender).DataContext as DataRowView;
+        if (selectedRow == null) return;
 
         int SaleID = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
 
@@ -586,9 +593,9 @@ public partial class UCRPSale : UserControl
         JOIN units u ON si.unit_id = u.unit_id
         LEFT JOIN categories c ON p.category_id = c.category_id
         JOIN users usr ON s.user_id = usr.user_id
-        JOIN purchaseorderitems poi ON p.product_id = poi.product_id
-        JOIN purchaseorders po ON poi.purchase_order_id = po.purchase_order_id
-        
+        LEFT JOIN purchaseorderitems poi ON p.product_id = poi.product_id
+        LEFT JOIN purchaseorders po ON poi.purchase_order_id = po.purchase_order_id
+        WHERE 1 = 1
     ";
 
         if (DPFrom.SelectedDate.HasValue)
@@ -613,7 +620,10 @@ public partial class UCRPSale : UserControl
         // Newest sale items come first.
         qry += " ORDER BY si.sale_item_id DESC;";
 
-        _SaleDT = await SQLHelper.DGFillAsync(qry);
+        int loadVersion = ++_loadVersion;
+        var dt = await SQLHelper.DGFillAsync(qry);
+        if (loadVersion != _loadVersion) return;
+        _SaleDT = dt;
         DGPurchaseOrderReport.ItemsSource = _SaleDT.DefaultView;
         // In item mode only the total is refreshed. The chart is not redrawn and keeps the last
         // voucher-mode data.
