@@ -45,11 +45,10 @@ namespace ZaltaLio.UC.Returns
         }
         private async void BtnSavePurReturn_Click(object sender, RoutedEventArgs e)
         {
-            decimal returnQty = Convert.ToDecimal(TxtPurQty.Text);
-            decimal availableQty = Convert.ToDecimal(TxtAvailable.Text);
-            // A return may equal the available stock but not exceed it. Empty quantity text makes
-            // Convert.ToDecimal throw before this check.
-            if (returnQty <= availableQty)
+            // A return may equal the available stock but not exceed it. Empty quantity text or no
+            // available figure shows the same error as too large a quantity.
+            if (decimal.TryParse(TxtPurQty.Text, out decimal returnQty) && decimal.TryParse(TxtAvailable.Text, out decimal availableQty)
+                && returnQty <= availableQty)
             {
                 int productId = Convert.ToInt32(ComboPurchaseProduct.SelectedValue);
                 int unitId = Convert.ToInt32(ComboUnit.SelectedValue);
@@ -57,7 +56,7 @@ namespace ZaltaLio.UC.Returns
                 // for the inserted return record.
                 decimal enteredQty = returnQty;
                 string reason = MySqlHelper.EscapeString(ComboPurReason.Text ?? string.Empty);
-                string returnDate = DPPurReturn.DisplayDate.ToString("yyyy-MM-dd");
+                string returnDate = (DPPurReturn.SelectedDate ?? DPPurReturn.DisplayDate).ToString("yyyy-MM-dd");
 
                 string selectQuery = $@"
             SELECT purchase_order_item_id, quantity
@@ -147,8 +146,10 @@ namespace ZaltaLio.UC.Returns
             products.name,
             purchasereturns.quantity,
             purchasereturns.unit_id,
+            units.unit_name,
             purchasereturns.reason_of_return,
-            purchasereturns.return_date
+            purchasereturns.return_date,
+            purchasereturns.return_id
         ORDER BY purchasereturns.return_id DESC
         LIMIT {pageSize} OFFSET {offset};
     ";

@@ -32,12 +32,16 @@ namespace ZaltaLio.UC.Returns
 
         private void BtnSaveRemReturn_Click(object sender, RoutedEventArgs e)
         {
-            // Empty quantity text makes Convert.ToDecimal throw before anything is written.
-            decimal removeQty = Convert.ToDecimal(TxtRemQty.Text);
+            // Empty or non-numeric quantity text is refused before anything is written.
+            if (!decimal.TryParse(TxtRemQty.Text, out decimal removeQty))
+            {
+                notiman.Show("Error", "Invalid Quantity", NotificationType.Error);
+                return;
+            }
             var qry = $"UPDATE inventory SET quantity = quantity - {removeQty} WHERE product_id ={ComboRemove.SelectedValue} AND unit_id ={ComboUnit.SelectedValue}";
             SQLHelper.ExeQuery(qry);
             // The reason stored is the selected Value, not the shown label.
-            var removeQry = $"INSERT INTO removedproducts (product_id,quantity,unit_id, reason_of_remove,remove_date) VALUES ({ComboRemove.SelectedValue},{removeQty},{ComboUnit.SelectedValue},'{MySqlHelper.EscapeString(Convert.ToString(ComboRemReason.SelectedValue) ?? string.Empty)}','{DPRemReturn.DisplayDate.ToString("yyyy-MM-dd")}')";
+            var removeQry = $"INSERT INTO removedproducts (product_id,quantity,unit_id, reason_of_remove,remove_date) VALUES ({ComboRemove.SelectedValue},{removeQty},{ComboUnit.SelectedValue},'{MySqlHelper.EscapeString(Convert.ToString(ComboRemReason.SelectedValue) ?? string.Empty)}','{(DPRemReturn.SelectedDate ?? DPRemReturn.DisplayDate).ToString("yyyy-MM-dd")}')";
             SQLHelper.ExeQuery(removeQry);
             ComboRemove.Text = string.Empty;
             TxtRemQty.Text = string.Empty;

@@ -74,7 +74,8 @@ namespace ZaltaLio.UC.Returns
             salereturns.quantity, 
             units.unit_name,
             salereturns.reason_of_return, 
-            salereturns.return_date
+            salereturns.return_date,
+            salereturns.return_id
         ORDER BY salereturns.return_id DESC
         LIMIT {pageSize} OFFSET {offset};
     ";
@@ -210,7 +211,7 @@ namespace ZaltaLio.UC.Returns
                             INSERT INTO salereturns (sale_id, product_id, quantity, unit_id, reason_of_return, return_date) 
                             VALUES (@sid, @pid, @q, @uid, @reason, @rdate);",
                                     new[] { "@sid", "@pid", "@q", "@uid", "@reason", "@rdate" },
-                                    new object[] { saleId, productId, qty, unitId, ComboSaleReason.SelectedValue?.ToString() ?? "", DPSaleReturn.DisplayDate.ToString("yyyy-MM-dd") },
+                                    new object[] { saleId, productId, qty, unitId, ComboSaleReason.SelectedValue?.ToString() ?? "", (DPSaleReturn.SelectedDate ?? DPSaleReturn.DisplayDate).ToString("yyyy-MM-dd") },
                                     transaction);
                             }
 
@@ -235,7 +236,7 @@ namespace ZaltaLio.UC.Returns
                             INSERT INTO salereturns (sale_id, product_id, quantity, unit_id, reason_of_return, return_date) 
                             VALUES (@sid, @pid, @q, @uid, @reason, @rdate);",
                                     new[] { "@sid", "@pid", "@q", "@uid", "@reason", "@rdate" },
-                                    new object[] { saleId, productId, qty, unitId, ComboSaleReason.SelectedValue?.ToString() ?? "", DPSaleReturn.DisplayDate.ToString("yyyy-MM-dd") },
+                                    new object[] { saleId, productId, qty, unitId, ComboSaleReason.SelectedValue?.ToString() ?? "", (DPSaleReturn.SelectedDate ?? DPSaleReturn.DisplayDate).ToString("yyyy-MM-dd") },
                                     transaction);
                             }
 
@@ -303,9 +304,8 @@ namespace ZaltaLio.UC.Returns
                             // quantity error and rolls back.
                             if (decimal.TryParse(TxtAvailQty.Text, out availQty) && decimal.TryParse(TxtSaleReturnQty.Text, out returnQty))
                             {
-                                // This compares only against the displayed total of sold rows,
-                                // which leaves out FOC quantity. The loops below enforce the
-                                // combined limit.
+                                // This compares against the displayed total of sold and FOC
+                                // rows. The loops below enforce the same combined limit.
                                 if (availQty < returnQty)
                                 {
                                     notiman.Show("Error", "ပမာဏကျော်လွန်နေပါသည်", NotificationType.Error);
@@ -416,7 +416,7 @@ namespace ZaltaLio.UC.Returns
                                 SELECT 
                                     si.sale_id,
                                     COALESCE(SUM(si.price * si.quantity), 0) AS current_total,
-                                    COALESCE(df.discount_value, 0) AS discount
+                                    COALESCE(MAX(df.discount_value), 0) AS discount
                                 FROM saleitems si
                                 LEFT JOIN discountfees df ON si.sale_id = df.sale_id
                                 GROUP BY si.sale_id
@@ -440,7 +440,7 @@ namespace ZaltaLio.UC.Returns
                             INSERT INTO salereturns (sale_id, product_id, quantity, unit_id, reason_of_return, return_date) 
                             VALUES (@sid, @pid, @q, (SELECT unit_id FROM units WHERE unit_name = @uname), @reason, @rdate);",
                                     new[] { "@sid", "@pid", "@q", "@uname", "@reason", "@rdate" },
-                                    new object[] { saleId, Convert.ToInt32(ComboSaleProduct.SelectedValue), returnQty, TxtUnit.Text, ComboSaleReason.SelectedValue?.ToString() ?? "", DPSaleReturn.DisplayDate.ToString("yyyy-MM-dd") },
+                                    new object[] { saleId, Convert.ToInt32(ComboSaleProduct.SelectedValue), returnQty, TxtUnit.Text, ComboSaleReason.SelectedValue?.ToString() ?? "", (DPSaleReturn.SelectedDate ?? DPSaleReturn.DisplayDate).ToString("yyyy-MM-dd") },
                                     transaction);
 
                                 // 6) ***Pending: adjust customer credit (NO customerpayments row)***
@@ -562,18 +562,21 @@ namespace ZaltaLio.UC.Returns
         {
             if (TxtVrCode.Text != string.Empty && ComboSaleProduct.SelectedValue != null)
             {
-                // Available quantity sums saleitems only, not focsales. It reflects quantities
-                // after any earlier returns, because returns reduce those rows.
+                // Available quantity sums saleitems and focsales, since a partial return takes
+                // from FOC rows once the sold rows are used up. It reflects quantities after any
+                // earlier returns, because returns reduce those rows.
                 string qry = $@"SELECT SUM(saleitems.quantity)
+                    + (SELECT COALESCE(SUM(focsales.quantity), 0) FROM focsales INNER JOIN sales ON focsales.sale_id = sales.sale_id
+                       WHERE sales.sale_code = '{MySqlHelper.EscapeString(TxtVrCode.Text)}' AND focsales.product_id = {ComboSaleProduct.SelectedValue})
                     FROM saleitems 
                     INNER JOIN sales ON saleitems.sale_id = sales.sale_id 
                     WHERE sales.sale_code = '{MySqlHelper.EscapeString(TxtVrCode.Text)}' 
                     AND saleitems.product_id = {ComboSaleProduct.SelectedValue};";
                 TxtAvailQty.Text = SQLHelper.getData(qry);
 
-                // The unit is the first one found for this product in any sale, not only this
-                // voucher. The partial path restocks and logs by this unit name.
-                string qry1 = $"SELECT units.unit_name FROM saleitems INNER JOIN units ON saleitems.unit_id = units.unit_id WHERE saleitems.product_id = {ComboSaleProduct.SelectedValue} LIMIT 1;";
+                // The unit is the first one found for this product in this voucher. The partial
+                // path restocks and logs by this unit name.
+                string qry1 = $"SELECT units.unit_name FROM saleitems INNER JOIN units ON saleitems.unit_id = units.unit_id INNER JOIN sales ON saleitems.sale_id = sales.sale_id WHERE sales.sale_code = '{MySqlHelper.EscapeString(TxtVrCode.Text)}' AND saleitems.product_id = {ComboSaleProduct.SelectedValue} LIMIT 1;";
 
 
 

@@ -690,8 +690,8 @@ namespace ZaltaLio.UC.Sales
                         int rowAffected = SQLHelper.InsertAndUpdateQuery(query, para, value, tran);
                         if (rowAffected == 0) throw new Exception("Failed to insert sale");
 
-                        // Get last sale_id
-                        string lastidQry = "SELECT sale_id FROM sales ORDER by sale_id DESC LIMIT 1";
+                        // The sale_id this connection just inserted, not the newest row of another terminal
+                        string lastidQry = "SELECT LAST_INSERT_ID()";
                         string outputid = SQLHelper.getData(lastidQry, tran);
                         if (string.IsNullOrEmpty(outputid)) throw new Exception("Unable to get last sale_id");
                         int lastid = Convert.ToInt32(outputid);
