@@ -110,7 +110,17 @@ namespace ZaltaLio.UC
                 // or less adds nothing.
                 for (int i = 0; i < quantity; i++)
                 {
-                    var barcodeImage = GenerateBarcodeImage(code);
+                    BitmapImage barcodeImage;
+                    try
+                    {
+                        barcodeImage = GenerateBarcodeImage(code);
+                    }
+                    catch (Exception ex)
+                    {
+                        // Text Code 128 cannot encode, e.g. non-ASCII characters.
+                        MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
 
                     StackPanel stackPanel = new StackPanel()
                     {

@@ -105,8 +105,8 @@ namespace ZaltaLio.UC
             Button b = sender as Button;
             DataRowView dr = b.DataContext as DataRowView;
 
-            // ItemArray[1] is customer_name in the query's column order, while customer_id is
-            // index 0.
+            // DGFill puts its "No" column at index 0, so ItemArray[1] is customer_id and [2] the
+            // name.
             EditID = Convert.ToInt32(dr.Row.ItemArray[1]);
             if (b.Content.ToString() == "Edit")
             {
@@ -134,8 +134,8 @@ namespace ZaltaLio.UC
 
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // A search always starts at page 1, but the field currentPage is left unchanged, and
-            // Prev and Next reload without the search text.
+            // A search always starts at page 1; Prev and Next keep the search text.
+            currentPage = 1;
             DGLoad(TxtSearch.Text, 1, pageSize);
         }
         private void PrevButton_Click(object sender, RoutedEventArgs e)
@@ -143,7 +143,7 @@ namespace ZaltaLio.UC
             if (currentPage > 1)
             {
                 currentPage--;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
         private void NextButton_Click(object sender, RoutedEventArgs e)
@@ -151,17 +151,16 @@ namespace ZaltaLio.UC
             if (currentPage < totalPages)
             {
                 currentPage++;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
         private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
         {
-            // CurrentItem is the row holding the clicked button only if the click also made that
-            // row current. Otherwise it may be another row, or null.
-            DataRowView selectedRow = (DataRowView)DGCustomer.CurrentItem;
+            // The clicked button's own row; CurrentItem may be another row, or null.
+            DataRowView selectedRow = (DataRowView)((Button)sender).DataContext;
 
-            // Index 1 is customer_name, so Convert.ToInt32 gets a name here, not the id.
+            // Index 1 is customer_id, after DGFill's "No" column.
             EditID = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
 
             FrmAddCustomer frm = new FrmAddCustomer(this);
@@ -172,7 +171,7 @@ namespace ZaltaLio.UC
 
         private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView selectedRow = (DataRowView)DGCustomer.CurrentItem;
+            DataRowView selectedRow = (DataRowView)((Button)sender).DataContext;
 
             EditID = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
 
@@ -188,7 +187,7 @@ namespace ZaltaLio.UC
 
         private void BtnUnitPayment_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView selectedRow = (DataRowView)DGCustomer.CurrentItem;
+            DataRowView selectedRow = (DataRowView)((Button)sender).DataContext;
 
             EditID = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
 
@@ -200,7 +199,7 @@ namespace ZaltaLio.UC
 
         private void BtnHistory_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView selectedRow = (DataRowView)DGCustomer.CurrentItem;
+            DataRowView selectedRow = (DataRowView)((Button)sender).DataContext;
 
             EditID = Convert.ToInt32(selectedRow.Row.ItemArray[1]);
 

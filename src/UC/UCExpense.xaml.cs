@@ -92,8 +92,7 @@ namespace ZaltaLio.UC
             else
             {
                 string formattedDate = DPExpense.SelectedDate.Value.ToString("yyyy-MM-dd 00:00:00");
-                // Unlike the grid query, this compares the full datetime against midnight, so rows
-                // with a time of day other than 00:00:00 are not counted.
+                // expense_date is a DATE, so this counts the same rows as the grid's DATE() filter.
                 countQuery = $"SELECT COUNT(*) FROM expenses WHERE expense_date = '{formattedDate}'";
             }
 
@@ -137,9 +136,8 @@ namespace ZaltaLio.UC
 
         private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
         {
-            // CurrentItem is the row whose button was clicked only when clicking also made that
-            // row current.
-            DataRowView drv = (DataRowView)DGExpense.CurrentItem;
+            // The clicked button's own row; CurrentItem may be another row, or null.
+            DataRowView drv = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(drv.Row.ItemArray[1]);
             FrmAddExpense frmAddExpense = new FrmAddExpense(this);
             frmAddExpense.ShowDialog();
@@ -147,7 +145,7 @@ namespace ZaltaLio.UC
 
         private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView drv = (DataRowView)DGExpense.CurrentItem;
+            DataRowView drv = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(drv.Row.ItemArray[1]);
             MessageBoxResult result = MessageBox.Show("Do you want to delete this supplier?", "Delete", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)

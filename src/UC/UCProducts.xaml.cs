@@ -91,9 +91,8 @@ namespace ZaltaLio.UC
             ORDER BY products.product_id DESC
             LIMIT {pageSize} OFFSET {offset};";
 
-            // The grid is bound to the table's DefaultView. The first column is product_id and the
-            // second is product_code, which matters for the ItemArray indexes used by the row
-            // buttons.
+            // The grid is bound to the table's DefaultView. DGFill's "No" column comes first, so
+            // product_id is at ItemArray index 1, which the row buttons read.
             DataTable dt = await SQLHelper.DGFillAsync(qry);
             DGProduct.ItemsSource = dt.DefaultView;
             UpdatePaginationInfo(name, currentPage, pageSize);
@@ -164,6 +163,7 @@ namespace ZaltaLio.UC
         private void TxtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Every keystroke starts a new query from page 1. The call is not awaited.
+            currentPage = 1;
             DGLoad(TxtSearch.Text, 1, pageSize);
         }
 
@@ -189,15 +189,14 @@ namespace ZaltaLio.UC
         }
 
         /// <summary>
-        /// Paging always reloads with an empty search term, so a typed filter is not kept across
-        /// pages.
+        /// Paging reloads with the search term, so a typed filter is kept across pages.
         /// </summary>
         private void NextButton_Click(object sender, RoutedEventArgs e)
         {
             if (currentPage < totalPages)
             {
                 currentPage++;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
@@ -206,7 +205,7 @@ namespace ZaltaLio.UC
             if (currentPage > 1)
             {
                 currentPage--;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
@@ -218,9 +217,8 @@ namespace ZaltaLio.UC
 
         private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
         {
-            // CurrentItem is the row whose Edit button was clicked. Index 1 is the second selected
-            // column, product_code, converted to an int.
-            DataRowView? rowview = (DataRowView)DGProduct.CurrentItem;
+            // The clicked button's own row. Index 1 is product_id, after DGFill's "No" column.
+            DataRowView? rowview = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(rowview.Row.ItemArray[1]);
             FrmAddProduct f = new FrmAddProduct(this);
             f.ShowDialog();
@@ -229,7 +227,7 @@ namespace ZaltaLio.UC
         private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
         {
             // Takes the same index 1 column as Edit and passes it to DeleteProduct.
-            DataRowView rowview = (DataRowView)DGProduct.CurrentItem;
+            DataRowView rowview = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(rowview.Row.ItemArray[1]);
             DeleteProduct(EditID);
         }
@@ -243,7 +241,7 @@ namespace ZaltaLio.UC
         private void BtnUnitConvert_Click(object sender, RoutedEventArgs e)
         {
             // The value at index 1 is passed on as the product id for the unit conversion form.
-            DataRowView rowview = (DataRowView)DGProduct.CurrentItem;
+            DataRowView rowview = (DataRowView)((Button)sender).DataContext;
             int productid = Convert.ToInt32(rowview.Row.ItemArray[1]);
             FrmAddUnitConversion f = new FrmAddUnitConversion(productid);
             f.ShowDialog();

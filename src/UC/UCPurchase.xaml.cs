@@ -157,19 +157,20 @@ namespace ZaltaLio.UC
         private void TxtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Each text change restarts from page 1 with the typed code as the filter.
+            currentPage = 1;
             DGLoad(TxtSearch.Text, 1, pageSize);
         }
 
         /// <summary>
-        /// Next and Prev reload with an empty term, so a filtered view returns to the full list
-        /// when paging.
+        /// Next and Prev reload with the search term, so a filtered view stays filtered when
+        /// paging.
         /// </summary>
         private void NextButton_Click(object sender, RoutedEventArgs e)
         {
             if (currentPage < totalPages)
             {
                 currentPage++;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
@@ -178,15 +179,15 @@ namespace ZaltaLio.UC
             if (currentPage > 1)
             {
                 currentPage--;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
         private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
         {
-            // Index 1 is purchase_code, the second selected column, converted to an int as the
-            // edit key.
-            DataRowView rowview = (DataRowView)DGProduct.CurrentItem;
+            // Index 1 is purchase_order_id, after DGFill's "No" column, taken from the clicked
+            // button's own row.
+            DataRowView rowview = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(rowview.Row.ItemArray[1]);
             FrmAddPurchase frm = new FrmAddPurchase(this);
             frm.ShowDialog();
@@ -194,8 +195,7 @@ namespace ZaltaLio.UC
 
         private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
         {
-            // Delete does nothing if no row is current.
-            DataRowView? rowview = (DataRowView)DGProduct.CurrentItem;
+            DataRowView? rowview = (DataRowView)((Button)sender).DataContext;
             if (rowview != null)
             {
                 EditID = Convert.ToInt32(rowview.Row.ItemArray[1]);
@@ -224,7 +224,7 @@ namespace ZaltaLio.UC
             else
             {
                 // The value at index 1 is passed as the order id to the detail form.
-                DataRowView rowview = (DataRowView)DGProduct.CurrentItem;
+                DataRowView rowview = (DataRowView)((Button)sender).DataContext;
                 EditID = Convert.ToInt32(rowview.Row.ItemArray[1]);
                 FrmPurchaseDetail frm = new FrmPurchaseDetail(this, EditID);
                 frm.ShowDialog();

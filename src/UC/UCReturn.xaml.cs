@@ -85,15 +85,14 @@ namespace ZaltaLio.UC
                 switch (_currentView)
                 {
                     case ReturnView.Purchase:
-                        // Paging always loads with an empty keyword, so moving pages drops any
-                        // search text still in the box.
-                        await purReturn.PurchaseDGLoad(currentPage, pageSize, string.Empty);
+                        // Paging keeps the search text in the box as the keyword.
+                        await purReturn.PurchaseDGLoad(currentPage, pageSize, TxtSearch.Text.Trim());
                         break;
                     case ReturnView.Sale:
-                        await uCSaleReturns.DGSaleReturnLoad(currentPage, pageSize, string.Empty);
+                        await uCSaleReturns.DGSaleReturnLoad(currentPage, pageSize, TxtSearch.Text.Trim());
                         break;
                     case ReturnView.Remove:
-                        await ucRemove.RemoveDGLoad(currentPage, pageSize, string.Empty);
+                        await ucRemove.RemoveDGLoad(currentPage, pageSize, TxtSearch.Text.Trim());
                         break;
                 }
             }
@@ -108,13 +107,13 @@ namespace ZaltaLio.UC
                 switch (_currentView)
                 {
                     case ReturnView.Purchase:
-                        await purReturn.PurchaseDGLoad(currentPage, pageSize, string.Empty);
+                        await purReturn.PurchaseDGLoad(currentPage, pageSize, TxtSearch.Text.Trim());
                         break;
                     case ReturnView.Sale:
-                        await uCSaleReturns.DGSaleReturnLoad(currentPage, pageSize, string.Empty);
+                        await uCSaleReturns.DGSaleReturnLoad(currentPage, pageSize, TxtSearch.Text.Trim());
                         break;
                     case ReturnView.Remove:
-                        await ucRemove.RemoveDGLoad(currentPage, pageSize, string.Empty);
+                        await ucRemove.RemoveDGLoad(currentPage, pageSize, TxtSearch.Text.Trim());
                         break;
                 }
             }

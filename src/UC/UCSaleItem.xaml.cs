@@ -120,7 +120,7 @@ namespace ZaltaLio.UC
                 }
                 catch (Exception ex)
                 {
-
+                    notiman.Show("Error", ex.Message, NotificationType.Error, "", null, null, null, null, null, null, null, NotificationTextTrimType.NoTrim, 2, true, null, null, true, null);
                 }
             }
             else

@@ -123,15 +123,17 @@ namespace ZaltaLio.UC
             // here.
             DGSupplier.ItemsSource = dt.DefaultView;
 
-            UpdatePaginationInfo(currentPage, pageSize);
+            UpdatePaginationInfo(name, currentPage, pageSize);
 
             LoadToPay();
         }
 
-        private void UpdatePaginationInfo(int currentPage, int pageSize)
+        private void UpdatePaginationInfo(string name, int currentPage, int pageSize)
         {
-            string countQry = "SELECT COUNT(*) FROM suppliers";
-            int totalItems = Convert.ToInt32(SQLHelper.getData(countQry));
+            string countQry = string.IsNullOrEmpty(name)
+                ? "SELECT COUNT(*) FROM suppliers"
+                : "SELECT COUNT(*) FROM suppliers WHERE supplier_name LIKE @name";
+            int totalItems = (int)SQLHelper.ExecuteScalarDecimal(countQry, new[] { "@name" }, new object[] { $"%{name}%" });
             // Rounds up so a partial last page still counts; for example 45 suppliers at 20 per
             // page gives 3 pages. With no suppliers this is 0, and Next stays disabled.
             totalPages = (int)Math.Ceiling((double)totalItems / pageSize);
@@ -148,7 +150,7 @@ namespace ZaltaLio.UC
             if (currentPage < totalPages)
             {
                 currentPage++;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
@@ -157,13 +159,13 @@ namespace ZaltaLio.UC
             if (currentPage > 1)
             {
                 currentPage--;
-                DGLoad(string.Empty, currentPage, pageSize);
+                DGLoad(TxtSearch.Text, currentPage, pageSize);
             }
         }
 
         private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView row = (DataRowView)DGSupplier.CurrentItem;
+            DataRowView row = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(row.Row.ItemArray[1]);
             FrmAddSupplier frmAddSupplier = new FrmAddSupplier(this);
             frmAddSupplier.ShowDialog();
@@ -171,7 +173,7 @@ namespace ZaltaLio.UC
 
         private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView row = (DataRowView)DGSupplier.CurrentItem;
+            DataRowView row = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(row.Row.ItemArray[1]);
             MessageBoxResult result = MessageBox.Show("Do you want to delete this supplier?", "Delete", MessageBoxButton.YesNo, MessageBoxImage.Warning);
             if (result == MessageBoxResult.Yes)
@@ -184,7 +186,7 @@ namespace ZaltaLio.UC
 
         private void BtnUnitPayment_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView row = (DataRowView)DGSupplier.CurrentItem;
+            DataRowView row = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(row.Row.ItemArray[1]);
             FrmSupplierPayment frmAddSupplier = new FrmSupplierPayment(this, EditID, row.Row.ItemArray[2].ToString());
             frmAddSupplier.ShowDialog();
@@ -192,7 +194,8 @@ namespace ZaltaLio.UC
 
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Searches using the current page number, not page 1.
+            // A new search starts at page 1.
+            currentPage = 1;
             DGLoad(TxtSearch.Text, currentPage, pageSize);
         }
     }
