@@ -31,7 +31,7 @@ namespace ZaltaLio
         public string name { get; set; }
 
     }
-    public class invertories
+    public class inventories
     {
         public int inventory_id { get; set; }
         public products product { get; set; }
