@@ -155,7 +155,7 @@ namespace ZaltaLio
            
         }
 
-        private void BtnLogOut_Click(object sender, RoutedEventArgs e)
+        private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             var confirmResult = MessageBox.Show("Are you sure you want to Close?", "Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (confirmResult == MessageBoxResult.Yes)
@@ -281,7 +281,7 @@ namespace ZaltaLio
         }
 
         /// <summary>
-        /// This goes back to the login form. Unlike BtnLogOut_Click, it does not call
+        /// This goes back to the login form. Unlike BtnClose_Click, it does not call
         /// BackupDatabase first.
         /// </summary>
         private void BtnLogOut_Checked(object sender, RoutedEventArgs e)
@@ -311,7 +311,7 @@ namespace ZaltaLio
             UCCall(r);
         }
 
-        private void BtnMinimze_Click(object sender, RoutedEventArgs e)
+        private void BtnMinimize_Click(object sender, RoutedEventArgs e)
         {
             this.WindowState = WindowState.Minimized;
         }
