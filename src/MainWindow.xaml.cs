@@ -1,7 +1,6 @@
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using Notification.Wpf;
-using Org.BouncyCastle.Crypto.Paddings;
 using System;
 using System.Windows;
 using System.Windows.Controls;
