@@ -54,7 +54,7 @@ public partial class UCRPSale : UserControl
     /// Customer and payment-status filters exist only in voucher mode; their panels are hidden in
     /// item mode.
     /// </summary>
-    private void ComboSupplier_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void ComboCustomer_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         DGLoad();
     }
@@ -198,8 +198,8 @@ public partial class UCRPSale : UserControl
             ? $"DATE(sales.sale_date) <= '{DPTo.SelectedDate.Value:yyyy-MM-dd}'" : "";
 
         // A null SelectedValue adds no customer condition.
-        string supplierCondition = ComboSupplier.SelectedValue != null
-            ? $"customers.customer_id = '{ComboSupplier.SelectedValue}'" : "";
+        string customerCondition = ComboCustomer.SelectedValue != null
+            ? $"customers.customer_id = '{ComboCustomer.SelectedValue}'" : "";
 
         // Status values come from ComboLoad ("Pending" or "Paid"). The show-all entry has a null
         // Value, so it adds no condition.
@@ -216,7 +216,7 @@ public partial class UCRPSale : UserControl
         }
 
         // An empty string means that filter is off. Only non-empty conditions are joined with AND.
-        var conditions = new List<string> { dateFromCondition, dateToCondition, supplierCondition, paymentCondition, searchTextCondition }
+        var conditions = new List<string> { dateFromCondition, dateToCondition, customerCondition, paymentCondition, searchTextCondition }
             .Where(c => !string.IsNullOrEmpty(c));
 
         if (conditions.Any())
@@ -254,9 +254,9 @@ public partial class UCRPSale : UserControl
     private void ComboLoad()
     {
         string qry1 = $"SELECT customer_id, customer_name FROM customers";
-        SQLHelper.ShowAllComboFills(qry1, ComboSupplier, "customer_name", "customer_id", "Walk-in Customer");
+        SQLHelper.ShowAllComboFills(qry1, ComboCustomer, "customer_name", "customer_id", "Walk-in Customer");
         // Index 0 is the extra entry passed to ShowAllComboFills.
-        ComboSupplier.SelectedIndex = 0;
+        ComboCustomer.SelectedIndex = 0;
 
         List<ComboBoxItemModel> paidStatuses = new List<ComboBoxItemModel>
         {
@@ -274,8 +274,8 @@ public partial class UCRPSale : UserControl
         ComboCategory.SelectedIndex = 0;
 
         string qry3 = $"SELECT supplier_id, supplier_name FROM suppliers";
-        SQLHelper.ShowAllComboFills(qry3, ComboCustomer, "supplier_name", "supplier_id","အားလုံးပြရန်");
-        ComboCustomer.SelectedIndex = 0;
+        SQLHelper.ShowAllComboFills(qry3, ComboSupplier, "supplier_name", "supplier_id","အားလုံးပြရန်");
+        ComboSupplier.SelectedIndex = 0;
     }
 
     private void LoadTotal(string ColName)
@@ -607,8 +607,8 @@ public partial class UCRPSale : UserControl
         if (ComboCategory.SelectedValue != null)
             qry += $" AND c.category_id = '{ComboCategory.SelectedValue}'";
 
-        if (ComboCustomer.SelectedValue != null)
-            qry += $" AND po.supplier_id = '{ComboCustomer.SelectedValue}'";
+        if (ComboSupplier.SelectedValue != null)
+            qry += $" AND po.supplier_id = '{ComboSupplier.SelectedValue}'";
 
         if (!string.IsNullOrWhiteSpace(TxtSearch.Text))
         {
@@ -638,7 +638,7 @@ public partial class UCRPSale : UserControl
         DGLoadTodaySales();
     }
 
-    private void ComboCustomer_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void ComboSupplier_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         DGLoadTodaySales();
     }
