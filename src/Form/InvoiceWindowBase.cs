@@ -49,7 +49,7 @@ namespace ZaltaLio.Form
         /// <summary>A recorded sale: the lines of the voucher detail and the sale row chosen in the report.</summary>
         protected void Load(FrameworkElement panel, UCRPSale report, FrmRPVoucherDetail voucher)
         {
-            DataRowView sale = (DataRowView)report.DGPurchaseOrderReport.CurrentItem;
+            DataRowView sale = (DataRowView)report.DGSaleReport.CurrentItem;
             Code = sale["sale_code"].ToString();
             Date = sale["formatted_sale_date"].ToString();
             Customer = sale["customer"].ToString();

@@ -119,7 +119,7 @@ public partial class UCRPSale : UserControl
             return;
         // This groups the rows the grid currently shows, not _SaleDT directly. Rows with a null
         // payment_type fall into a single group with a null key.
-        var paymentGroup = DGPurchaseOrderReport.Items.OfType<DataRowView>()
+        var paymentGroup = DGSaleReport.Items.OfType<DataRowView>()
             .GroupBy(r => r["payment_type"]?.ToString())
             .Select(g => new
             {
@@ -244,8 +244,8 @@ public partial class UCRPSale : UserControl
         // A newer load of either report type has started meanwhile, so this older result is dropped.
         if (loadVersion != _loadVersion) return;
         _SaleDT = dt;
-        DGPurchaseOrderReport.ItemsSource = _SaleDT.DefaultView;
-        // LoadTotal and the chart read DGPurchaseOrderReport.Items, so they must run after
+        DGSaleReport.ItemsSource = _SaleDT.DefaultView;
+        // LoadTotal and the chart read DGSaleReport.Items, so they must run after
         // ItemsSource is replaced.
         LoadTotal("sale_total_amount");
         BarLoadFromDataGrid();
@@ -284,7 +284,7 @@ public partial class UCRPSale : UserControl
         // two report types.
         double total = 0;
 
-        foreach (var item in DGPurchaseOrderReport.Items)
+        foreach (var item in DGSaleReport.Items)
         {
             DataRowView? rowView = item as DataRowView;
             if (rowView != null)
@@ -309,7 +309,7 @@ public partial class UCRPSale : UserControl
         if (saveFileDialog.ShowDialog() == true)
         {
             // The export is given both the table and the grid.
-            UIHelper.ExportDataGridToExcel(_SaleDT, DGPurchaseOrderReport, saveFileDialog.FileName);
+            UIHelper.ExportDataGridToExcel(_SaleDT, DGSaleReport, saveFileDialog.FileName);
         }
     }
 
@@ -325,13 +325,13 @@ public partial class UCRPSale : UserControl
         frmRPVoucherDetail.ShowDialog();
     }
 
-    private void SetPurchaseOrderColumns()
+    private void SetVoucherColumns()
     {
         // Clearing also removes the detail-button column declared in XAML, which is why the button
         // column is rebuilt at the end.
-        DGPurchaseOrderReport.Columns.Clear();
+        DGSaleReport.Columns.Clear();
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 40,
             Binding = new System.Windows.Data.Binding("No"),
@@ -339,20 +339,20 @@ public partial class UCRPSale : UserControl
         });
 
         // The hidden sale_id column keeps the id in the grid without displaying it.
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Binding = new System.Windows.Data.Binding("sale_id"),
             Visibility = Visibility.Hidden
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 100,
             Binding = new System.Windows.Data.Binding("sale_code"),
             Header = "Voucher No"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = new DataGridLength(1, DataGridLengthUnitType.Star),
             MinWidth = 80,
@@ -360,7 +360,7 @@ public partial class UCRPSale : UserControl
             Header = "ရောင်းချသူ"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = new DataGridLength(1, DataGridLengthUnitType.Star),
             MinWidth = 120,
@@ -368,7 +368,7 @@ public partial class UCRPSale : UserControl
             Header = "ဝယ်ယူသူ"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 100,
             Binding = new System.Windows.Data.Binding("sale_grand_total"),
@@ -376,7 +376,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 100,
             Binding = new System.Windows.Data.Binding("discount"),
@@ -384,7 +384,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 100,
             Binding = new System.Windows.Data.Binding("services"),
@@ -392,7 +392,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 150,
             Binding = new System.Windows.Data.Binding("sale_total_amount"),
@@ -400,7 +400,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 150,
             Binding = new System.Windows.Data.Binding("formatted_sale_date"),
@@ -408,14 +408,14 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 70,
             Binding = new System.Windows.Data.Binding("status"),
             Header = "ပေးချေမှု"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 100,
             Binding = new System.Windows.Data.Binding("payment_type"),
@@ -433,7 +433,7 @@ public partial class UCRPSale : UserControl
         buttonFactory.AddHandler(Button.ClickEvent, new RoutedEventHandler(BtnDetails_Click));
         buttonTemplate.VisualTree = buttonFactory;
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTemplateColumn
+        DGSaleReport.Columns.Add(new DataGridTemplateColumn
         {
             Width = 100,
             Header = "အသေးစိတ်",
@@ -444,29 +444,29 @@ public partial class UCRPSale : UserControl
     private void SetTodaySalesColumns()
     {
         // Item mode has no detail button column.
-        DGPurchaseOrderReport.Columns.Clear();
+        DGSaleReport.Columns.Clear();
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 40,
             Binding = new System.Windows.Data.Binding("No"),
             Header = "စဉ်"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Binding = new System.Windows.Data.Binding("sale_item_id"),
             Visibility = Visibility.Hidden
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Binding = new System.Windows.Data.Binding("sale_code"),
             Width = 100,
             Header = "Voucher No",
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = new DataGridLength(1, DataGridLengthUnitType.Star),
             MinWidth = 150,
@@ -474,28 +474,28 @@ public partial class UCRPSale : UserControl
             Header = "အမည်"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 40,
             Binding = new System.Windows.Data.Binding("quantity"),
             Header = "Qty"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 50,
             Binding = new System.Windows.Data.Binding("unit_name"),
             Header = "ယူနစ်"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 120,
             Binding = new System.Windows.Data.Binding("category_name"),
             Header = "အမျိုးအစား"
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 120,
             Binding = new System.Windows.Data.Binding("selling_price"),
@@ -503,7 +503,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 120,
             Binding = new System.Windows.Data.Binding("total_price"),
@@ -511,7 +511,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 150,
             Binding = new System.Windows.Data.Binding("sale_time"),
@@ -519,7 +519,7 @@ public partial class UCRPSale : UserControl
             ElementStyle = NumberCellStyle
         });
 
-        DGPurchaseOrderReport.Columns.Add(new DataGridTextColumn
+        DGSaleReport.Columns.Add(new DataGridTextColumn
         {
             Width = 100,
             Binding = new System.Windows.Data.Binding("sold_by"),
@@ -551,7 +551,7 @@ public partial class UCRPSale : UserControl
             TxtSearchType.Text = "Voucher အမှတ်ဖြင့်ရှာရန်  ";
             // Columns must be set before loading, because the bindings name the columns each query
             // returns.
-            SetPurchaseOrderColumns();
+            SetVoucherColumns();
 
             DGLoad();
         
@@ -624,7 +624,7 @@ public partial class UCRPSale : UserControl
         var dt = await SQLHelper.DGFillAsync(qry);
         if (loadVersion != _loadVersion) return;
         _SaleDT = dt;
-        DGPurchaseOrderReport.ItemsSource = _SaleDT.DefaultView;
+        DGSaleReport.ItemsSource = _SaleDT.DefaultView;
         // In item mode only the total is refreshed. The chart is not redrawn and keeps the last
         // voucher-mode data.
         LoadTotal("total_price");
