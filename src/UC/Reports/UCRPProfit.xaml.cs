@@ -81,20 +81,20 @@ FROM (
     JOIN sales s ON si.sale_id = s.sale_id 
 ";
             saleSql += "JOIN products p ON si.product_id = p.product_id ";
-            string cond1 = DPFrom.SelectedDate != null ? $" DATE(s.sale_date) >= '{DPFrom.SelectedDate.Value:yyyy-MM-dd}'" : "";
-            string cond2 = DPTo.SelectedDate != null ? $" DATE(s.sale_date) <= '{DPTo.SelectedDate.Value:yyyy-MM-dd}'" : "";
-            string cond3 = ComboCat.SelectedValue != null ? $"p.category_id = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboCat.SelectedValue.ToString())}'" : "";
-            string cond4 = ComboPaidStatus.SelectedValue != null ? $"s.status = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboPaidStatus.SelectedValue.ToString())}'" : "";
-            string cond5 = $"p.type = 'product'";
-            string cond6 = $"s.status <> 'Cancelled'";
+            string saleFromCondition = DPFrom.SelectedDate != null ? $" DATE(s.sale_date) >= '{DPFrom.SelectedDate.Value:yyyy-MM-dd}'" : "";
+            string saleToCondition = DPTo.SelectedDate != null ? $" DATE(s.sale_date) <= '{DPTo.SelectedDate.Value:yyyy-MM-dd}'" : "";
+            string saleCategoryCondition = ComboCat.SelectedValue != null ? $"p.category_id = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboCat.SelectedValue.ToString())}'" : "";
+            string saleStatusCondition = ComboPaidStatus.SelectedValue != null ? $"s.status = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboPaidStatus.SelectedValue.ToString())}'" : "";
+            string productTypeCondition = $"p.type = 'product'";
+            string saleNotCancelledCondition = $"s.status <> 'Cancelled'";
 
             // The order only affects the generated text, since every condition is joined with AND.
-            var conditions = new List<string> { cond1, cond2, cond3, cond4, cond6, cond5 }
+            var saleConditions = new List<string> { saleFromCondition, saleToCondition, saleCategoryCondition, saleStatusCondition, saleNotCancelledCondition, productTypeCondition }
                 .Where(condition => !string.IsNullOrEmpty(condition));
 
-            if (conditions.Any())
+            if (saleConditions.Any())
             {
-                saleSql += " WHERE " + string.Join(" AND ", conditions);
+                saleSql += " WHERE " + string.Join(" AND ", saleConditions);
             }
 
             saleSql += ") sub;";
@@ -150,19 +150,19 @@ FROM (
                     JOIN products p ON si.product_id = p.product_id 
                 ";
 
-            string cond11 = DPFrom.SelectedDate != null ? $" DATE(s.sale_date) >= '{DPFrom.SelectedDate.Value:yyyy-MM-dd}'" : "";
-            string cond22 = DPTo.SelectedDate != null ? $" DATE(s.sale_date) <= '{DPTo.SelectedDate.Value:yyyy-MM-dd}'" : "";
-            string cond33 = ComboCat.SelectedValue != null ? $"p.category_id = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboCat.SelectedValue.ToString())}'" : "";
-            string cond44 = ComboPaidStatus.SelectedValue != null ? $"s.status = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboPaidStatus.SelectedValue.ToString())}'" : "";
-            string cond55 = $"p.type = 'service'";
-            string cond66 = $"s.status <> 'Cancelled'";
+            string serviceFromCondition = DPFrom.SelectedDate != null ? $" DATE(s.sale_date) >= '{DPFrom.SelectedDate.Value:yyyy-MM-dd}'" : "";
+            string serviceToCondition = DPTo.SelectedDate != null ? $" DATE(s.sale_date) <= '{DPTo.SelectedDate.Value:yyyy-MM-dd}'" : "";
+            string serviceCategoryCondition = ComboCat.SelectedValue != null ? $"p.category_id = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboCat.SelectedValue.ToString())}'" : "";
+            string serviceStatusCondition = ComboPaidStatus.SelectedValue != null ? $"s.status = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ComboPaidStatus.SelectedValue.ToString())}'" : "";
+            string serviceTypeCondition = $"p.type = 'service'";
+            string serviceNotCancelledCondition = $"s.status <> 'Cancelled'";
 
-            var conditions2 = new List<string> { cond11, cond22, cond33, cond44, cond66, cond55 }
+            var serviceConditions = new List<string> { serviceFromCondition, serviceToCondition, serviceCategoryCondition, serviceStatusCondition, serviceNotCancelledCondition, serviceTypeCondition }
                 .Where(condition => !string.IsNullOrEmpty(condition));
 
-            if (conditions2.Any())
+            if (serviceConditions.Any())
             {
-                boxpaymentsql += " WHERE " + string.Join(" AND ", conditions2);
+                boxpaymentsql += " WHERE " + string.Join(" AND ", serviceConditions);
             }
 
             boxpaymentsql += ") sub;";
