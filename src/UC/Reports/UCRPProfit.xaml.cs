@@ -141,7 +141,7 @@ FROM (
 
             // This is the same query as the product sales total except that it keeps p.type =
             // 'service'. Between them the two totals split the sale lines by product type.
-            string boxpaymentsql = @"
+            string servicesql = @"
                 SELECT SUM(total) AS total_service_sales_value 
                 FROM (
                     SELECT si.price * si.quantity AS total
@@ -162,12 +162,12 @@ FROM (
 
             if (serviceConditions.Any())
             {
-                boxpaymentsql += " WHERE " + string.Join(" AND ", serviceConditions);
+                servicesql += " WHERE " + string.Join(" AND ", serviceConditions);
             }
 
-            boxpaymentsql += ") sub;";
-            string boxpaymentammt = SQLHelper.getData(boxpaymentsql);
-            TxtServices.Text = UIHelper.StringtoMoney(boxpaymentammt);
+            servicesql += ") sub;";
+            string serviceammt = SQLHelper.getData(servicesql);
+            TxtServices.Text = UIHelper.StringtoMoney(serviceammt);
 
             // Expenses are filtered only by expense_date. Category and paid-status selections have
             // no effect on them.
@@ -212,12 +212,12 @@ FROM (
             double.TryParse(expenseammt, out double expenseamt);
             double.TryParse(wasteammt, out double wasteamt);
             double.TryParse(Discountammt, out double discountamt);
-            double.TryParse(boxpaymentammt, out double boxpaymentamt);
+            double.TryParse(serviceammt, out double serviceamt);
             // Profit counts product and service sales as income and subtracts purchase cost,
             // expenses, waste, FOC and discounts. For example, sales 1000 + services 200 - (spend
             // 600 + expense 100 + waste 50 + FOC 30 + discount 20) = 400. Purchase cost is not
             // filtered by product type, so it covers services as well.
-            double profit = saleAmount + boxpaymentamt - (spendamt + expenseamt + wasteamt + focAmount + discountamt);
+            double profit = saleAmount + serviceamt - (spendamt + expenseamt + wasteamt + focAmount + discountamt);
 
             TxtProfit.Text = UIHelper.StringtoMoney(profit.ToString());
             // The pie chart is redrawn on every filter change, but it receives only the date
