@@ -40,7 +40,7 @@ namespace ZaltaLio.UC.Reports
             LoadData();
         }
 
-        private void ComboSupplier_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ComboCat_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             LoadData();
         }
@@ -249,7 +249,7 @@ FROM (
             var (Tordevik_Cash, Tordevik_KPay, Tordevik_Kbz, Tordevik_Wave, Tordevik_Ayapay, Tordevik_AyaBank, Tordevik_Cbpay, Tordevik_YomaBank, Tordevik_CBBank) = SQLHelper.GetTotalAmounts(from, to);
 
 
-            SeriesCollection CashPie = new SeriesCollection
+            SeriesCollection paymentPies = new SeriesCollection
                     {
                         new PieSeries
                         {
@@ -306,7 +306,7 @@ FROM (
                             DataLabels = true
                         }
                     };
-            PaymentPieChart.Series = CashPie;
+            PaymentPieChart.Series = paymentPies;
             PaymentPieChart.LegendLocation = LiveCharts.LegendLocation.Left;
         }
 
@@ -318,13 +318,13 @@ FROM (
             SQLHelper.ShowAllComboFills(sql, ComboCat, "category_name", "category_id", "အားလုံးပြရန်");
             ComboCat.SelectedIndex = 0;
 
-            var reportTypes = new List<ComboBoxItemModel>
+            var paidStatuses = new List<ComboBoxItemModel>
             {
                  new ComboBoxItemModel() { Display="အားလုံးပြရန်", Value=null },
                  new ComboBoxItemModel() { Display="အကြွေးရောင်း", Value="Pending" },
                  new ComboBoxItemModel() { Display="လက်ငင်းရောင်း", Value="Paid" },
             };
-            ComboPaidStatus.ItemsSource = reportTypes;
+            ComboPaidStatus.ItemsSource = paidStatuses;
             ComboPaidStatus.SelectedIndex = 0;
         }
 
