@@ -279,8 +279,8 @@ namespace ZaltaLio.UC.Reports
             if (loadVersion != _loadVersion) return;
             _inventoryDataTable = dt;
             DGInventory.ItemsSource = _inventoryDataTable.DefaultView;
-            totalLoad();
-            totalProfit();
+            LoadExpectedProfit();
+            LoadStockValue();
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace ZaltaLio.UC.Reports
         /// left at a last price of 1,200 adds 6,000. Rows never purchased in their unit yield null,
         /// and SUM skips them.
         /// </summary>
-        private void totalProfit()
+        private void LoadStockValue()
         {
             string qry = @"SELECT FORMAT(SUM(I.quantity * (
             SELECT PO.unit_price
@@ -314,7 +314,7 @@ namespace ZaltaLio.UC.Reports
         /// piece earns 500, so 4 pieces add 2,000. If any part is null, that row drops out of the
         /// sum.
         /// </summary>
-        private void totalLoad()
+        private void LoadExpectedProfit()
         {
             string qry = $@"SELECT
                 SUM(
