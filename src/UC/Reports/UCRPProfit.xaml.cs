@@ -332,7 +332,7 @@ FROM (
         /// Each assignment raises its own change event, so clearing reloads the report up to four
         /// times, once per filter that actually changes.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnClear_Click(object sender, RoutedEventArgs e)
         {
             DPFrom.SelectedDate = null;
             DPTo.SelectedDate = null;

@@ -135,7 +135,7 @@ namespace ZaltaLio.UC.Returns
                 SQLHelper.ComboFills(tot, ComboSaleProduct, "name", "product_id");
             }
         }
-        private void CheckBox_Checked(object sender, RoutedEventArgs e)
+        private void ChkbFullVoucher_Checked(object sender, RoutedEventArgs e)
         {
             ComboSaleProduct.IsEnabled = false;
             TxtSaleReturnQty.IsEnabled = false;
@@ -144,7 +144,7 @@ namespace ZaltaLio.UC.Returns
             ComboSaleReason.Text = "အရောင်းပယ်ဖျက်";
         }
 
-        private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
+        private void ChkbFullVoucher_Unchecked(object sender, RoutedEventArgs e)
         {
             ComboSaleProduct.IsEnabled = true;
             TxtSaleReturnQty.IsEnabled = true;

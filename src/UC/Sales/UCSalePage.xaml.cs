@@ -575,7 +575,7 @@ namespace ZaltaLio.UC.Sales
 
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnSale_Click(object sender, RoutedEventArgs e)
         {
             // Child 0 is the header grid, so more than one child means at least one item.
             if (PnlVoucherContainer.Children.Count > 1)
