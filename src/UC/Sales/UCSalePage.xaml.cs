@@ -376,14 +376,14 @@ namespace ZaltaLio.UC.Sales
                 {
                     try
                     {
-                        decimal b = Convert.ToDecimal(TxtPaid.Text.Replace(" ", "").Trim());
-                        decimal a = Convert.ToDecimal(TxtGrandTotal.Text.Replace(" ", "").Trim());
+                        decimal paid = Convert.ToDecimal(TxtPaid.Text.Replace(" ", "").Trim());
+                        decimal grandTotal = Convert.ToDecimal(TxtGrandTotal.Text.Replace(" ", "").Trim());
 
                         // Change is shown only when the amount paid exceeds the grand total.
                         // Otherwise it is 0.00.
-                        if (b > a)
+                        if (paid > grandTotal)
                         {
-                            TxtChange.Text = (b - a).ToString("F2");
+                            TxtChange.Text = (paid - grandTotal).ToString("F2");
                         }
                         else
                         {
@@ -791,13 +791,13 @@ namespace ZaltaLio.UC.Sales
 
                             if (priceHistory.Rows.Count > 0)
                             {
-                                List<decimal> preferredList = priceHistory.AsEnumerable()
+                                List<decimal> recentPrices = priceHistory.AsEnumerable()
                                                             .Select(r => r.Field<decimal>("unit_price"))
                                                             .ToList();
                                 // With only one purchase on record, the older cost equals the
                                 // latest, so the whole line ends up at one cost.
-                                secondLatestPrice = preferredList.Count > 1 ? preferredList[1] : preferredList[0];
-                                latestPrice = preferredList[0];
+                                secondLatestPrice = recentPrices.Count > 1 ? recentPrices[1] : recentPrices[0];
+                                latestPrice = recentPrices[0];
                             }
                             else
                             {
@@ -905,16 +905,16 @@ namespace ZaltaLio.UC.Sales
                                 {
                                     // A direct purchase price in the free unit is preferred over a
                                     // converted one.
-                                    string foctempQry = SQLHelper.getData($@"
+                                    string focUnitPrice = SQLHelper.getData($@"
                                                 SELECT unit_price
                                                 FROM purchaseorderitems
                                                 WHERE product_id = {productId} AND unit_id = {focUnitId}
                                                 ORDER BY purchase_order_item_id DESC
                                                 LIMIT 1", null);
 
-                                    if (!string.IsNullOrEmpty(foctempQry))
+                                    if (!string.IsNullOrEmpty(focUnitPrice))
                                     {
-                                        focPurchasePrice = Convert.ToDecimal(foctempQry);
+                                        focPurchasePrice = Convert.ToDecimal(focUnitPrice);
                                     }
                                     else
                                     {
