@@ -131,8 +131,8 @@ namespace ZaltaLio.UC.Returns
             // Shorter input leaves the product list unchanged.
             if (ChkbFullVoucher.IsChecked == false && TxtVrCode.Text.Length == 8)
             {
-                string tot = $"SELECT DISTINCT saleitems.product_id, products.name FROM saleitems INNER JOIN products ON saleitems.product_id = products.product_id WHERE sale_id IN (SELECT sale_id FROM sales WHERE sale_code = '{MySqlHelper.EscapeString(TxtVrCode.Text)}')";
-                SQLHelper.ComboFills(tot, ComboSaleProduct, "name", "product_id");
+                string qry = $"SELECT DISTINCT saleitems.product_id, products.name FROM saleitems INNER JOIN products ON saleitems.product_id = products.product_id WHERE sale_id IN (SELECT sale_id FROM sales WHERE sale_code = '{MySqlHelper.EscapeString(TxtVrCode.Text)}')";
+                SQLHelper.ComboFills(qry, ComboSaleProduct, "name", "product_id");
             }
         }
         private void ChkbFullVoucher_Checked(object sender, RoutedEventArgs e)
