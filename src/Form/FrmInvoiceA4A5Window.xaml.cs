@@ -15,8 +15,8 @@ namespace ZaltaLio.Form
             Load(PnlInvoice, page, mode);
         }
 
-        /// <summary>The reprint from the sale report, as FrmInvoiceA4A5Window2.</summary>
-        protected FrmInvoiceA4A5Window(UCRPSale report, FrmRPVoucherDetail voucher)
+        /// <summary>A4/A5 page invoice reprint of the sale shown in the sale report's voucher detail.</summary>
+        public FrmInvoiceA4A5Window(UCRPSale report, FrmRPVoucherDetail voucher)
         {
             InitializeComponent();
             Load(PnlInvoice, report, voucher);

@@ -15,8 +15,8 @@ namespace ZaltaLio.Form
             Load(PnlInvoice, page, mode);
         }
 
-        /// <summary>The reprint from the sale report, as FrmInvoiceWindow2.</summary>
-        protected FrmInvoiceWindow(UCRPSale report, FrmRPVoucherDetail voucher)
+        /// <summary>Receipt reprint of the sale shown in the sale report's voucher detail.</summary>
+        public FrmInvoiceWindow(UCRPSale report, FrmRPVoucherDetail voucher)
         {
             InitializeComponent();
             Load(PnlInvoice, report, voucher);

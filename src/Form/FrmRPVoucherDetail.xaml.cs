@@ -95,13 +95,13 @@ namespace ZaltaLio.Form
         {
             if(Properties.Settings.Default.PaperSize == "A4 (210mm x 297mm)" || Properties.Settings.Default.PaperSize == "A5 (148mm x 210mm)")
             {
-                FrmInvoiceA4A5Window2 frmInvoiceA4A5Window2 = new FrmInvoiceA4A5Window2(_ucrpSale, this);
-                frmInvoiceA4A5Window2.ShowDialog();
+                FrmInvoiceA4A5Window frmInvoiceA4A5Window = new FrmInvoiceA4A5Window(_ucrpSale, this);
+                frmInvoiceA4A5Window.ShowDialog();
             }
             else
             {
-                FrmInvoiceWindow2 frmInvoiceWindow2 = new FrmInvoiceWindow2(_ucrpSale, this);
-                frmInvoiceWindow2.ShowDialog();
+                FrmInvoiceWindow frmInvoiceWindow = new FrmInvoiceWindow(_ucrpSale, this);
+                frmInvoiceWindow.ShowDialog();
             }
         }
     }

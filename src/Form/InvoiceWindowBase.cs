@@ -13,7 +13,7 @@ namespace ZaltaLio.Form
     public record InvoiceLine(string Name, string Qty, string Unit, string Price, string Total, string Foc);
 
     /// <summary>
-    /// What the four invoice windows share: the values they show (each window is its own
+    /// What the invoice windows share: the values they show (each window is its own
     /// DataContext and binds to these), printing and saving of the panel, and closing.
     /// </summary>
     public class InvoiceWindowBase : Window
