@@ -235,12 +235,12 @@ namespace ZaltaLio.Form
         /// <summary>
         /// Left empty, so TxtRemain's input is not filtered. The box is read-only in XAML.
         /// </summary>
-        private void TextBlock_PreviewTextInput (object sender, TextCompositionEventArgs e)
+        private void TxtRemain_PreviewTextInput (object sender, TextCompositionEventArgs e)
         {
 
         }
 
-        private void TextBlock_PreviewTextInput_1 (object sender, TextCompositionEventArgs e)
+        private void TxtAddAmt_PreviewTextInput (object sender, TextCompositionEventArgs e)
         {
             // Blocks any text whose first character is neither a digit nor a control character,
             // which also blocks a decimal point. Only e.Text[0] is checked.

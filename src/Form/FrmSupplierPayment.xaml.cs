@@ -185,7 +185,7 @@ namespace ZaltaLio.Form
             Close();
         }
 
-        private void TextBlock_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        private void TxtRemain_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Only digits and control characters get through, so a decimal point cannot be typed
             // even though amounts are shown with two decimals.
@@ -195,7 +195,7 @@ namespace ZaltaLio.Form
             }
         }
 
-        private void TextBlock_PreviewTextInput_1(object sender, TextCompositionEventArgs e)
+        private void TxtAddAmt_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             if (!Char.IsControl(e.Text[0]) && !Char.IsDigit(e.Text[0]))
             {
