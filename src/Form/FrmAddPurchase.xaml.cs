@@ -45,18 +45,18 @@ namespace ZaltaLio.Form
                 if (_ucPurchase.EditID == 0)
                 {
                     string query2 = "INSERT INTO purchaseorders (supplier_id,order_date,  status) VALUES (@supplier,@orderdate,@status)";
-                    string[] fldName5 = { "@supplier", "@orderdate", "@status" };
+                    string[] paramName = { "@supplier", "@orderdate", "@status" };
                     // The ! holds: a cleared date picker has returned above.
-                    object[] varName5 = { ComboSupplier.SelectedValue, DPOrder.SelectedDate!.Value, "Pending" };
-                    SQLHelper.InsertAndUpdateQuery(query2, fldName5, varName5);
+                    object[] paramValue = { ComboSupplier.SelectedValue, DPOrder.SelectedDate!.Value, "Pending" };
+                    SQLHelper.InsertAndUpdateQuery(query2, paramName, paramValue);
 
                 }
                 else
                 {
                     string query2 = "UPDATE purchaseorders SET supplier_id=@supplier, order_date=@orderdate WHERE purchase_order_id=@purchaseorderID";
-                    string[] fldName5 = { "@supplier", "@orderdate", "@purchaseorderID" };
-                    object[] varName5 = { ComboSupplier.SelectedValue, DPOrder.SelectedDate!.Value, _ucPurchase.EditID };
-                    SQLHelper.InsertAndUpdateQuery(query2, fldName5, varName5);
+                    string[] paramName = { "@supplier", "@orderdate", "@purchaseorderID" };
+                    object[] paramValue = { ComboSupplier.SelectedValue, DPOrder.SelectedDate!.Value, _ucPurchase.EditID };
+                    SQLHelper.InsertAndUpdateQuery(query2, paramName, paramValue);
                 }
                 _ucPurchase.DGLoad(string.Empty, 1, Properties.Settings.Default.RowCount);
                 DPOrder.DisplayDate = DateTime.Now;
@@ -64,8 +64,8 @@ namespace ZaltaLio.Form
                 // dialog. That dialog is modal, so this window closes only after the detail dialog
                 // is shut.
                 string query3 = "SELECT purchase_order_id FROM purchaseorders ORDER by purchase_order_id DESC LIMIT 1";
-                int a = Convert.ToInt32(SQLHelper.getData(query3));
-                FrmPurchaseDetail frm = new FrmPurchaseDetail(_ucPurchase,a);
+                int purchaseOrderId = Convert.ToInt32(SQLHelper.getData(query3));
+                FrmPurchaseDetail frm = new FrmPurchaseDetail(_ucPurchase,purchaseOrderId);
                 frm.ShowDialog();
                 this.Close();
 
@@ -132,9 +132,9 @@ namespace ZaltaLio.Form
             if (ComboSupplier.SelectedValue != null && DPOrder.SelectedDate.HasValue)
             {
                 string query2 = $"UPDATE purchaseorders SET supplier_id=@supplier, order_date=@orderdate WHERE purchase_order_id=@purchaseorderID";
-                string[] fldName5 = { "@supplier", "@orderdate", "@purchaseorderID" };
-                object[] varName5 = { ComboSupplier.SelectedValue, DPOrder.SelectedDate, _ucPurchase.EditID };
-                await SQLHelper.InsertAndUpdateQueryAsync(query2, fldName5, varName5);
+                string[] paramName = { "@supplier", "@orderdate", "@purchaseorderID" };
+                object[] paramValue = { ComboSupplier.SelectedValue, DPOrder.SelectedDate, _ucPurchase.EditID };
+                await SQLHelper.InsertAndUpdateQueryAsync(query2, paramName, paramValue);
 
                 // The reload keeps the current search text and starts again at page 1.
                 _ucPurchase.DGLoad(_ucPurchase.TxtSearch.Text, 1, Properties.Settings.Default.RowCount);
