@@ -39,12 +39,12 @@ namespace ZaltaLio.Form
                     qry = $"UPDATE expenses set expense_date=@date, expense_name=@name, expense_amount = @amount, remarks = @remark WHERE expense_id ={_ucExpense.EditID}";
                 }
 
-                string[] var = new string[] { "@date", "@name", "@amount", "@remark" };
+                string[] paramName = new string[] { "@date", "@name", "@amount", "@remark" };
                 // The amount is passed as its digit-only text; the date value comes from the
                 // picker, which Window_Loaded fills and the check above requires.
                 object[] data = new object[] { DPExpense.SelectedDate.Value, TxtName.Text, TxtCost.Text, TxtRemark.Text };
 
-                SQLHelper.InsertAndUpdateQuery(qry, var, data);
+                SQLHelper.InsertAndUpdateQuery(qry, paramName, data);
                 
             }
             // The page size here is fixed at 20 rows.
