@@ -72,8 +72,8 @@ namespace ZaltaLio.Form
                     {
                         string query = "INSERT INTO categories (category_name) Values(@catName) ";
                         string[] sqlPara = { "@catName" };
-                        object[] SagregatValue = { TxtCat.Text };
-                        SQLHelper.InsertAndUpdateQuery(query, sqlPara, SagregatValue);
+                        object[] paramValue = { TxtCat.Text };
+                        SQLHelper.InsertAndUpdateQuery(query, sqlPara, paramValue);
                     }              
                 }
                 else
@@ -82,8 +82,8 @@ namespace ZaltaLio.Form
                     {
                         string query = "UPDATE categories SET category_name = @catName WHERE category_id = @catID";
                         string[] sqlPara = { "@catName", "@catID" };
-                        object[] SagregatValue = { TxtCat.Text, EditID };
-                        SQLHelper.InsertAndUpdateQuery(query, sqlPara, SagregatValue);
+                        object[] paramValue = { TxtCat.Text, EditID };
+                        SQLHelper.InsertAndUpdateQuery(query, sqlPara, paramValue);
                     }
                 }
                 // TxtUnit is cleared here as well, so a half-typed unit name is lost when a
@@ -207,8 +207,8 @@ namespace ZaltaLio.Form
                 }
                 // @unitID is always supplied, even for the INSERT, which only uses @unitName.
                 string[] sqlPara = { "@unitName", "@unitID" };
-                object[] SagregatValue = { TxtUnit.Text, EditID };
-                SQLHelper.InsertAndUpdateQuery(query, sqlPara, SagregatValue);
+                object[] paramValue = { TxtUnit.Text, EditID };
+                SQLHelper.InsertAndUpdateQuery(query, sqlPara, paramValue);
                 TxtUnit.Clear();
                 DGLoad();
                 EditID = 0;
