@@ -157,9 +157,9 @@ namespace ZaltaLio.Form
             DataRowView row = (DataRowView)clickedBtn.DataContext;
             EditID = Convert.ToInt32(row["product_id"]);
             string name = row["name"].ToString();
-            string qty = row["price"].ToString();
+            string price = row["price"].ToString();
             TxtName.Text = name;
-            TxtCost.Text = qty;
+            TxtCost.Text = price;
         }
     }
 }
