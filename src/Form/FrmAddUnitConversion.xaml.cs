@@ -69,8 +69,8 @@ namespace ZaltaLio.Form
             if(DgUnitConversion.SelectedItem != null)
             {
                 System.Data.DataRowView selectedRow = (System.Data.DataRowView)DgUnitConversion.SelectedItem;
-                int fromUnitId = Convert.ToInt32(selectedRow["conversion_id"]);
-                string query = $"DELETE FROM unitconversions WHERE conversion_id = {fromUnitId};";
+                int conversionId = Convert.ToInt32(selectedRow["conversion_id"]);
+                string query = $"DELETE FROM unitconversions WHERE conversion_id = {conversionId};";
                 string unitName = selectedRow["from_unit"].ToString();
                 // The grid row carries only the unit name, so the id is looked up again by name to
                 // find the matching inventory row.
