@@ -164,12 +164,12 @@ namespace ZaltaLio.Form
 
         void UpdateSellingPrice(int id,int unitid,string price,string wprice,string w2price)
         {
-            string test = $"SELECT unit_id FROM products WHERE product_id = {id}";
-            int get = Convert.ToInt32(SQLHelper.getData(test));
+            string baseUnitQuery = $"SELECT unit_id FROM products WHERE product_id = {id}";
+            int baseUnitId = Convert.ToInt32(SQLHelper.getData(baseUnitQuery));
 
             // If the chosen unit is the product's base unit, the prices go to products. Any other
             // unit updates its unitconversions row, matched on from_unit_id.
-            if (unitid != get)
+            if (unitid != baseUnitId)
             {
                 string query = "UPDATE unitconversions SET unit_price = @price, unit_wprice = @wprice, unit_w2price = @w2price WHERE product_id = @id AND from_unit_id = @unitid";
                 string[] _params = { "@price", "@wprice", "@w2price", "@id" ,"@unitid" };
