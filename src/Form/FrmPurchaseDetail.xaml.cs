@@ -237,7 +237,7 @@ namespace ZaltaLio.Form
         {
             ComboLoad();
             //Get Grid INfo
-            var orginalrow = (System.Data.DataRowView)_ucPurchase.DGProduct.SelectedItem;
+            var orderRow = (System.Data.DataRowView)_ucPurchase.DGProduct.SelectedItem;
             
             // The grid first shows the saved items of the order being edited. An add later rebinds
             // it to _dt, which holds only rows entered in this window.
@@ -254,8 +254,8 @@ namespace ZaltaLio.Form
             // are locked.
             if (_ucPurchase.EditID != 0)
             {
-                TxtTotalPrice.Text = orginalrow[7].ToString();  
-                ComboStatus.SelectedValue = orginalrow[6].ToString();
+                TxtTotalPrice.Text = orderRow[7].ToString();  
+                ComboStatus.SelectedValue = orderRow[6].ToString();
                 ComboStatus.Visibility = Visibility.Collapsed;
                 EditGrid.IsEnabled = false;
             }
