@@ -78,21 +78,21 @@ namespace ZaltaLio.Form
             // Calculate the amount to be added or subtracted, written with a dot for the SQL text
             string multiplier = (isIncrease ? (1 + percentage / 100) : (1 - percentage / 100)).ToString(System.Globalization.CultureInfo.InvariantCulture);
             // Prepare the WHERE clause based on whether isAllProducts is true or not
-            string whereClause;
+            string query;
 
             if (isAllProducts)
             {
-                whereClause = $"UPDATE products SET price = price * {multiplier}, w_price = w_price * {multiplier}, w2_price = w2_price * {multiplier}";
+                query = $"UPDATE products SET price = price * {multiplier}, w_price = w_price * {multiplier}, w2_price = w2_price * {multiplier}";
             }
             else if (categoryId.HasValue)
             {
-                whereClause = $"UPDATE products SET price = price * {multiplier}, w_price = w_price * {multiplier}, w2_price = w2_price * {multiplier} WHERE category_id = {categoryId.Value}";
+                query = $"UPDATE products SET price = price * {multiplier}, w_price = w_price * {multiplier}, w2_price = w2_price * {multiplier} WHERE category_id = {categoryId.Value}";
             }
             else if (supplierId.HasValue)
             {
                 // Supplier scope is every product ever bought on one of that supplier's purchase
                 // orders, so a product bought from several suppliers changes under each of them.
-                whereClause = $"UPDATE products SET price = price * {multiplier}, w_price = w_price * {multiplier}, w2_price = w2_price * {multiplier} WHERE product_id IN (SELECT poi.product_id FROM purchaseorderitems poi WHERE poi.purchase_order_id IN" +
+                query = $"UPDATE products SET price = price * {multiplier}, w_price = w_price * {multiplier}, w2_price = w2_price * {multiplier} WHERE product_id IN (SELECT poi.product_id FROM purchaseorderitems poi WHERE poi.purchase_order_id IN" +
                     $"(SELECT po.purchase_order_id FROM purchaseorders po WHERE po.supplier_id ={supplierId.Value}))";
             }
             else
@@ -101,7 +101,7 @@ namespace ZaltaLio.Form
             }
 
             // Execute the SQL query
-            SQLHelper.ExeQuery(whereClause);
+            SQLHelper.ExeQuery(query);
             notiman.Show("Success", "Prices updated successfully", NotificationType.Success);
             // After the update the selectors are cleared, the product grid reloads from page 1 and
             // the input value is reset to 0.
@@ -119,21 +119,21 @@ namespace ZaltaLio.Form
         {
             string adjustment = isIncrease ? $"+ {amount}" : $"- {amount}";
             // Prepare the WHERE clause based on whether isAllProducts is true or not
-            string whereClause;
+            string query;
 
             if (isAllProducts)
             {
-                whereClause = $"UPDATE products SET price = price {adjustment}, w_price = w_price {adjustment}, w2_price = w2_price {adjustment}";
+                query = $"UPDATE products SET price = price {adjustment}, w_price = w_price {adjustment}, w2_price = w2_price {adjustment}";
             }
             else if (categoryId.HasValue)
             {
-                whereClause = $"UPDATE products SET price = price {adjustment}, w_price = w_price {adjustment}, w2_price = w2_price {adjustment} WHERE category_id = {categoryId.Value}";
+                query = $"UPDATE products SET price = price {adjustment}, w_price = w_price {adjustment}, w2_price = w2_price {adjustment} WHERE category_id = {categoryId.Value}";
             }
             else if (supplierId.HasValue)
             {
                 // This selects the same products as the nested subquery in UpdatePrices, written
                 // with a join instead.
-                whereClause = $"UPDATE products SET price = price {adjustment}, w_price = w_price {adjustment},w2_price = w2_price {adjustment} " +
+                query = $"UPDATE products SET price = price {adjustment}, w_price = w_price {adjustment},w2_price = w2_price {adjustment} " +
                     $"WHERE product_id IN(SELECT poi.product_id FROM purchaseorderitems poi INNER JOIN purchaseorders po ON poi.purchase_order_id = po.purchase_order_id WHERE po.supplier_id = {supplierId.Value})";
             }
             else
@@ -142,7 +142,7 @@ namespace ZaltaLio.Form
             }
 
             // Execute the SQL query
-            SQLHelper.ExeQuery(whereClause);
+            SQLHelper.ExeQuery(query);
             notiman.Show("Success", "Prices updated successfully", NotificationType.Success);
             ComboCat.Text = string.Empty;
             ComboSup.Text = string.Empty;
