@@ -162,13 +162,13 @@ namespace ZaltaLio.Form
         /// Same detach, convert and restore-caret steps as the retail price field, applied to the
         /// first wholesale price.
         /// </summary>
-        private void TxWtPrice_TextChanged(object sender, TextChangedEventArgs e)
+        private void TxtWPrice_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TxtWPrice.TextChanged -= TxWtPrice_TextChanged;
+            TxtWPrice.TextChanged -= TxtWPrice_TextChanged;
             int cursorPosition = TxtWPrice.SelectionStart;
             TxtWPrice.Text = TxtWPrice.Text.ConvertUnicodeToEnglish();
             TxtWPrice.SelectionStart = cursorPosition;
-            TxtWPrice.TextChanged += TxWtPrice_TextChanged;
+            TxtWPrice.TextChanged += TxtWPrice_TextChanged;
         }
         private void TxtWPrice_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {

@@ -43,9 +43,9 @@ namespace ZaltaLio.Form
         }
 
 
-        private void TxWtPrice_TextChanged(object sender, TextChangedEventArgs e)
+        private void TxtWPrice_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TxtWPrice.TextChanged -= TxWtPrice_TextChanged;
+            TxtWPrice.TextChanged -= TxtWPrice_TextChanged;
 
             // Remember the current cursor position
             int cursorPosition = TxtWPrice.SelectionStart;
@@ -56,7 +56,7 @@ namespace ZaltaLio.Form
             // Restore the cursor position
             TxtWPrice.SelectionStart = cursorPosition;
             // Re-register the TextChanged event handler
-            TxtWPrice.TextChanged += TxWtPrice_TextChanged;
+            TxtWPrice.TextChanged += TxtWPrice_TextChanged;
         }
 
         private void TxtW2Price_TextChanged(object sender, TextChangedEventArgs e)
