@@ -32,8 +32,6 @@ public partial class FrmStockImportExcel : Window
             new() { "နမူနာအမည်", "BKZ103480", "စားသောက်ကုန်များ", "ခု", "100", "1000", "1200", "1100", "1050", DateTime.Now.AddMonths(3).ToShortDateString(), "5", "Supplier1" },
         };
 
-        var samplesList = samples;
-
         var saveFileDialog = new Microsoft.Win32.SaveFileDialog
         {
             Filter = "Excel Files|*.xlsx",
@@ -48,13 +46,13 @@ public partial class FrmStockImportExcel : Window
             {
                 var worksheet = workbook.AddWorksheet("SampleData");
 
-                for (int row = 0; row < samplesList.Count; row++)
+                for (int row = 0; row < samples.Count; row++)
                 {
-                    for (int col = 0; col < samplesList[row].Count; col++)
+                    for (int col = 0; col < samples[row].Count; col++)
                     {
                         // Every value, including numbers and the date, is written as text. When
                         // reading, the numeric and date cells are parsed with TryGetValue.
-                        worksheet.Cell(row + 1, col + 1).Value = samplesList[row][col];
+                        worksheet.Cell(row + 1, col + 1).Value = samples[row][col];
                     }
                 }
 
