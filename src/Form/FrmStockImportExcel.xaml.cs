@@ -149,9 +149,9 @@ public partial class FrmStockImportExcel : Window
                     int totalRows = rows.Count();
                     int currentProgress = 0;
 
-                    ImportPrograssBar.Minimum = 0;
-                    ImportPrograssBar.Maximum = totalRows;
-                    ImportPrograssBar.Value = 0;
+                    ImportProgressBar.Minimum = 0;
+                    ImportProgressBar.Maximum = totalRows;
+                    ImportProgressBar.Value = 0;
 
                     foreach (var supplierGroup in groupedRows)
                     {
@@ -209,7 +209,7 @@ public partial class FrmStockImportExcel : Window
                                 // The counter only advances for rows that succeed, so after a
                                 // failed row the bar stops short of its maximum.
                                 currentProgress++;
-                                Dispatcher.Invoke(() => ImportPrograssBar.Value = currentProgress);
+                                Dispatcher.Invoke(() => ImportProgressBar.Value = currentProgress);
                             }
                             catch (Exception rowEx)
                             {
