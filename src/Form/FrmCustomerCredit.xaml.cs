@@ -265,9 +265,9 @@ namespace ZaltaLio.Form
                 // The handler is detached because assigning Text would raise TextChanged again and
                 // re-enter this method.
                 TxtAddAmt.TextChanged -= TxtAddAmt_TextChanged; // Prevent infinite loop
-                int cusor = TxtAddAmt.SelectionStart;
+                int caretPosition = TxtAddAmt.SelectionStart;
                 TxtAddAmt.Text = UIHelper.ConvertUnicodeToEnglish (TxtAddAmt.Text);
-                TxtAddAmt.SelectionStart = cusor;
+                TxtAddAmt.SelectionStart = caretPosition;
                 TxtAddAmt.TextChanged += TxtAddAmt_TextChanged; // Re-attach the event handler
 
                 // This throws if TxtRemain is empty or not numeric, for example when the load
