@@ -31,12 +31,12 @@ namespace ZaltaLio.Form
         /// The UCSupplier passed in is reloaded after a save or a delete so that its grid shows the
         /// new balance.
         /// </summary>
-        public FrmSupplierPayment(UCSupplier usSupplier,int payid,string paysupplier)
+        public FrmSupplierPayment(UCSupplier ucSupplier,int supplierId,string supplierName)
         {
             InitializeComponent();
-            _supId = payid;
-            _supName= paysupplier;
-            _ucsupplier= usSupplier;
+            _supId = supplierId;
+            _supName= supplierName;
+            _ucsupplier= ucSupplier;
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
