@@ -20,7 +20,7 @@ namespace ZaltaLio.UC
         }
 
         // ✅ Toggle button visibility
-        private void UCCall(UserControl uc)
+        private void ShowAdminReport(UserControl uc)
         {
             // Visibility is set before the role check, so non-admins get the button collapsed even
             // when the view is refused.
@@ -43,7 +43,7 @@ namespace ZaltaLio.UC
         }
 
         // ✅ No role check. Always allowed
-        private void UCCall2(UserControl uc)
+        private void ShowReport(UserControl uc)
         {
             UCReportHost.Children.Clear();
             UCReportHost.Children.Add(uc);
@@ -58,26 +58,26 @@ namespace ZaltaLio.UC
             // Each click builds a fresh report and replaces the stored one, so the sensitive
             // toggle always targets the report currently shown.
             _inventoryReport = new UCRPInventory(this);
-            UCCall2(_inventoryReport); // No user check
+            ShowReport(_inventoryReport); // No user check
         }
 
         private void BtnPurchaseReport_Click(object sender, RoutedEventArgs e)
         {
             UCRPPurchase uc = new UCRPPurchase(this);
-            UCCall(uc);
+            ShowAdminReport(uc);
         }
 
         private void BtnSaleReport_Click(object sender, RoutedEventArgs e)
         {
             UCRPSale uc = new UCRPSale(this);
-            UCCall2(uc); // No user check
+            ShowReport(uc); // No user check
         }
 
         private void BtnProfitReport_Click(object sender, RoutedEventArgs e)
         {
             UCRPProfit uc = new UCRPProfit(this);
-            UCCall(uc);
-            // Runs after UCCall, so it overrides the admin visibility and the toggle stays hidden
+            ShowAdminReport(uc);
+            // Runs after ShowAdminReport, so it overrides the admin visibility and the toggle stays hidden
             // on the profit view.
             BtnShowSensitive.Visibility = Visibility.Collapsed; // hide by default
 
@@ -86,7 +86,7 @@ namespace ZaltaLio.UC
         private void BtnWasteReport_Click(object sender, RoutedEventArgs e)
         {
             UCRPWaste uc = new UCRPWaste(this);
-            UCCall(uc);
+            ShowAdminReport(uc);
         }
 
         private void BtnReport_Click(object sender, RoutedEventArgs e)
