@@ -10,7 +10,7 @@ namespace ZaltaLio.UC
     {
         NotificationManager notiman = new NotificationManager();
 
-        // ✅ Store inventory report instance
+        // Store inventory report instance
         private UCRPInventory _inventoryReport;
 
         public UCReport()
@@ -19,7 +19,7 @@ namespace ZaltaLio.UC
             BtnShowSensitive.Visibility = Visibility.Collapsed; // hide by default
         }
 
-        // ✅ Toggle button visibility
+        // Toggle button visibility
         private void ShowAdminReport(UserControl uc)
         {
             // Visibility is set before the role check, so non-admins get the button collapsed even
@@ -42,7 +42,7 @@ namespace ZaltaLio.UC
             }
         }
 
-        // ✅ No role check. Always allowed
+        // No role check. Always allowed
         private void ShowReport(UserControl uc)
         {
             UCReportHost.Children.Clear();
@@ -58,7 +58,7 @@ namespace ZaltaLio.UC
             // Each click builds a fresh report and replaces the stored one, so the sensitive
             // toggle always targets the report currently shown.
             _inventoryReport = new UCRPInventory(this);
-            ShowReport(_inventoryReport); // No user check
+            ShowReport(_inventoryReport);
         }
 
         private void BtnPurchaseReport_Click(object sender, RoutedEventArgs e)
@@ -70,7 +70,7 @@ namespace ZaltaLio.UC
         private void BtnSaleReport_Click(object sender, RoutedEventArgs e)
         {
             UCRPSale uc = new UCRPSale(this);
-            ShowReport(uc); // No user check
+            ShowReport(uc);
         }
 
         private void BtnProfitReport_Click(object sender, RoutedEventArgs e)
