@@ -35,10 +35,10 @@ namespace ZaltaLio.UC
             InitializeComponent();
         }
 
-        private void UCCall(UserControl uc)
+        private void ShowView(UserControl uc)
         {
-            UCReportHost.Children.Clear();
-            UCReportHost.Children.Add(uc);
+            UCReturnHost.Children.Clear();
+            UCReturnHost.Children.Add(uc);
         }
 
         private async void BtnPurchaseReturn_Click(object sender, RoutedEventArgs e)
@@ -51,7 +51,7 @@ namespace ZaltaLio.UC
             // Switching views restarts at page 1 so a page number from another list is never
             // reused.
             currentPage = 1;
-            UCCall(purReturn);
+            ShowView(purReturn);
             await purReturn.PurchaseDGLoad(currentPage, pageSize, string.Empty);
         }
 
@@ -62,7 +62,7 @@ namespace ZaltaLio.UC
 
             _currentView = ReturnView.Sale;
             currentPage = 1;
-            UCCall(uCSaleReturns);
+            ShowView(uCSaleReturns);
             await uCSaleReturns.DGSaleReturnLoad(currentPage, pageSize, string.Empty);
         }
 
@@ -73,7 +73,7 @@ namespace ZaltaLio.UC
 
             _currentView = ReturnView.Remove;
             currentPage = 1;
-            UCCall(ucRemove);
+            ShowView(ucRemove);
             await ucRemove.RemoveDGLoad(currentPage, pageSize, string.Empty);
         }
 
