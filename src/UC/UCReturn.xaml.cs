@@ -55,7 +55,7 @@ namespace ZaltaLio.UC
             await purReturn.PurchaseDGLoad(currentPage, pageSize, string.Empty);
         }
 
-        private async void BtnSaleRetrun_Click(object sender, RoutedEventArgs e)
+        private async void BtnSaleReturn_Click(object sender, RoutedEventArgs e)
         {
             if (uCSaleReturns == null)
                 uCSaleReturns = new UCSaleReturns(this);
