@@ -107,7 +107,7 @@ namespace ZaltaLio.Form
                 BtnSave.Visibility = Visibility.Visible;
             }
 
-            DataRowView dataRowView = (DataRowView)_ucPurchase.DGProduct.SelectedItem;
+            DataRowView dataRowView = (DataRowView)_ucPurchase.DGPurchaseOrders.SelectedItem;
             // The date defaults to today and is replaced by the row's date when editing.
             DPOrder.SelectedDate = DateTime.Now;
             if (dataRowView != null && _ucPurchase.EditID != 0)

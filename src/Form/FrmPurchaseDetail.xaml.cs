@@ -237,7 +237,7 @@ namespace ZaltaLio.Form
         {
             ComboLoad();
             //Get Grid INfo
-            var orderRow = (System.Data.DataRowView)_ucPurchase.DGProduct.SelectedItem;
+            var orderRow = (System.Data.DataRowView)_ucPurchase.DGPurchaseOrders.SelectedItem;
             
             // The grid first shows the saved items of the order being edited. An add later rebinds
             // it to _dt, which holds only rows entered in this window.

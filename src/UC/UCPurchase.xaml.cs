@@ -102,7 +102,7 @@ namespace ZaltaLio.UC
             LIMIT {pageSize} OFFSET {offset};";
 
             DataTable dt = await SQLHelper.DGFillAsync(qry);
-            DGProduct.ItemsSource = dt.DefaultView;
+            DGPurchaseOrders.ItemsSource = dt.DefaultView;
             // The page label and buttons are updated only after the grid rows are in place.
             UpdatePaginationInfo(name, currentPage, pageSize);
         }
