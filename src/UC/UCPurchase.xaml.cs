@@ -128,7 +128,7 @@ namespace ZaltaLio.UC
         /// The inventory updates run before the order is deleted because their subqueries read the
         /// order's items by purchase_order_id. Deleting first would leave nothing for them to read.
         /// </summary>
-        private void DeleteProduct(int id)
+        private void DeletePurchaseOrder(int id)
         {
             MessageBoxResult result = MessageBox.Show("Do you want to delete this purchase order?", "Delete", MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
@@ -206,7 +206,7 @@ namespace ZaltaLio.UC
 
                 if (count == 0)
                 {
-                    DeleteProduct(EditID);
+                    DeletePurchaseOrder(EditID);
                 }
                 else
                 {
