@@ -188,8 +188,8 @@ namespace ZaltaLio.UC
         {
             DataRowView row = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(row.Row.ItemArray[1]);
-            FrmSupplierPayment frmAddSupplier = new FrmSupplierPayment(this, EditID, row.Row.ItemArray[2].ToString());
-            frmAddSupplier.ShowDialog();
+            FrmSupplierPayment frmPayment = new FrmSupplierPayment(this, EditID, row.Row.ItemArray[2].ToString());
+            frmPayment.ShowDialog();
         }
 
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
