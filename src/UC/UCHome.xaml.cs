@@ -22,8 +22,6 @@ namespace ZaltaLio.UC
 
         private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var sw = System.Diagnostics.Stopwatch.StartNew();
-            
             await UIHelper.PreloadChartDataAsync();
 
             LoadCachedMonthlyChart();
