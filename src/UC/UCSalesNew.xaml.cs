@@ -32,8 +32,7 @@ namespace ZaltaLio.UC
         private void LoadDataFromDatabase()
         {
             string query = "SELECT name from products";
-            System.Data.DataTable dt = new System.Data.DataTable();
-            dt = SQLHelper.GetMultipleRow(query);
+            System.Data.DataTable dt = SQLHelper.GetMultipleRow(query);
             {
                 if (dt.Rows.Count > 0)
                 {
