@@ -78,7 +78,7 @@ namespace ZaltaLio.UC
                 }
 
                 // The page keeps the session id, so later edits and deletes use the same draft.
-                var salePage = new UCSalePage(customerId, this, sessionId); // 👈 Pass sessionId
+                var salePage = new UCSalePage(customerId, this, sessionId);
                 salePage.RestoreCartFromDataTable(cartTable);
 
                 var tab = new TabItem
