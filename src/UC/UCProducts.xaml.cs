@@ -152,7 +152,7 @@ namespace ZaltaLio.UC
             MessageBox.Show("You Clicked Test Button!");
         }
 
-        private void BtnAddPrduct_Click(object sender, RoutedEventArgs e)
+        private void BtnAddProduct_Click(object sender, RoutedEventArgs e)
         {
             // Resetting to 0 makes FrmAddProduct open as an add rather than an edit.
             EditID = 0;
