@@ -147,7 +147,7 @@ namespace ZaltaLio.UC
             d.ShowDialog();
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void BtnTest_Click(object sender, RoutedEventArgs e)
         {
             MessageBox.Show("You Clicked Test Button!");
         }
