@@ -100,7 +100,7 @@ namespace ZaltaLio.UC
             NextButton.IsEnabled = currentPage < totalPages;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnRowAction_Click(object sender, RoutedEventArgs e)
         {
             Button b = sender as Button;
             DataRowView dr = b.DataContext as DataRowView;
