@@ -16,7 +16,7 @@ namespace ZaltaLio.UC
         /// <summary>
         /// Both the Edit and Delete buttons raise this handler; sender identifies which.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnRowAction_Click(object sender, RoutedEventArgs e)
         {
 
         }
