@@ -70,7 +70,7 @@ namespace ZaltaLio.UC
         /// Removes this line from its panel, then asks the page to renumber and rebuild the voucher
         /// from the lines left.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnRemove_Click(object sender, RoutedEventArgs e)
         {
             Panel? parentPanel = this.Parent as Panel;
             if (parentPanel != null)
