@@ -217,7 +217,7 @@ namespace ZaltaLio.UC
         /// assigned. The line total is price times (quantity minus free quantity). Example: 1500 ×
         /// (5 − 1) = 6000.
         /// </summary>
-        private void NUDQty_ValueChanged_1(object sender, RoutedPropertyChangedEventArgs<decimal> e)
+        private void NUDQtyOrFOC_ValueChanged(object sender, RoutedPropertyChangedEventArgs<decimal> e)
         {
             if (NUDFOC != null && NUDQty != null)
             {
