@@ -19,7 +19,7 @@ namespace ZaltaLio.UC
         private NotificationManager notiman = new NotificationManager();
         private double _OriPrice;
         private string _unit;
-        private decimal _recentQty;
+        private decimal _availableQty;
 
         public UCSaleItem(UCSalePage ucSales, int id, int productid, string Name, decimal qty, string unit, decimal price)
         {
@@ -47,12 +47,12 @@ namespace ZaltaLio.UC
                         LEFT JOIN unitconversions uc ON uc.product_id = inv.product_id AND uc.from_unit_id = inv.unit_id
                         WHERE inv.product_id = {Txtid.Text} AND prod.type = 'product' ";
 
-            // The maximum is set only when the query returns a value. _recentQty must be set here,
+            // The maximum is set only when the query returns a value. _availableQty must be set here,
             // before Loaded, because ComboLoad and the unit handler both read it.
             if (SQLHelper.getData(AvailableQtyInProductUnit) != string.Empty)
             {
-                _recentQty = Convert.ToDecimal(SQLHelper.getData(AvailableQtyInProductUnit));
-                NUDQty.Maximum = _recentQty;
+                _availableQty = Convert.ToDecimal(SQLHelper.getData(AvailableQtyInProductUnit));
+                NUDQty.Maximum = _availableQty;
             }
             TxtName.Text = Name;
             NUDQty.Value = qty;
@@ -280,7 +280,7 @@ namespace ZaltaLio.UC
                     FROM units u
                     INNER JOIN unitconversions uc ON u.unit_id = uc.from_unit_id
                     WHERE uc.product_id = {Txtid.Text} 
-                    AND {_recentQty} >= uc.conversion_rate
+                    AND {_availableQty} >= uc.conversion_rate
                     UNION
                     SELECT u.unit_id, u.unit_name 
                     FROM units u
@@ -312,7 +312,7 @@ namespace ZaltaLio.UC
                     FROM units u
                     INNER JOIN unitconversions uc ON u.unit_id = uc.from_unit_id
                     WHERE uc.product_id = {Txtid.Text} 
-                    AND {_recentQty} >= uc.conversion_rate
+                    AND {_availableQty} >= uc.conversion_rate
                     UNION
                     SELECT u.unit_id, u.unit_name 
                     FROM units u
@@ -364,7 +364,7 @@ namespace ZaltaLio.UC
                     decimal price = dt.Rows[0].Field<decimal>("price");
                     decimal conversionRate = dt.Rows[0].Field<decimal>("conversion_rate");
 
-                    NUDQty.Maximum = Math.Floor(_recentQty / conversionRate);
+                    NUDQty.Maximum = Math.Floor(_availableQty / conversionRate);
                     NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
                     TxtPrice.Text = price.ToString("0.##");
                 }
@@ -401,14 +401,14 @@ namespace ZaltaLio.UC
                             decimal price = fallbackDt.Rows[0].Field<decimal>("price");
                             decimal conversionRate = fallbackDt.Rows[0].Field<decimal>("conversion_rate");
 
-                            NUDQty.Maximum = _recentQty;
+                            NUDQty.Maximum = _availableQty;
                             NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
                             TxtPrice.Text = (price / conversionRate).ToString("0.##");
                         }
                         else
                         {
                             // If no result from the fallback query, use the default unit
-                            NUDQty.Maximum = _recentQty;
+                            NUDQty.Maximum = _availableQty;
                             NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
                             TxtPrice.Text = _OriPrice.ToString("0.##");
                         }
@@ -416,7 +416,7 @@ namespace ZaltaLio.UC
                     else
                     {
                         // Update UI with the original product unit
-                        NUDQty.Maximum = _recentQty;
+                        NUDQty.Maximum = _availableQty;
                         NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
                         TxtPrice.Text = result;
                     }
