@@ -343,7 +343,7 @@ namespace ZaltaLio.UC
         {
             if (ComboUnit.Items.Count > 1 && ComboUnit.SelectedValue != null)
             {
-                if (!decimal.TryParse(NUDQty.Value.ToString(), out decimal _QtyFormControl)) return;
+                if (!decimal.TryParse(NUDQty.Value.ToString(), out decimal currentQty)) return;
 
                 string _fromUnitId = ComboUnit.SelectedValue.ToString();
                 string _productId = Txtid.Text;
@@ -365,7 +365,7 @@ namespace ZaltaLio.UC
                     decimal conversionRate = dt.Rows[0].Field<decimal>("conversion_rate");
 
                     NUDQty.Maximum = Math.Floor(_availableQty / conversionRate);
-                    NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
+                    NUDQty.Value = Math.Min(currentQty, NUDQty.Maximum);
                     TxtPrice.Text = price.ToString("0.##");
                 }
                 else
@@ -402,14 +402,14 @@ namespace ZaltaLio.UC
                             decimal conversionRate = fallbackDt.Rows[0].Field<decimal>("conversion_rate");
 
                             NUDQty.Maximum = _availableQty;
-                            NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
+                            NUDQty.Value = Math.Min(currentQty, NUDQty.Maximum);
                             TxtPrice.Text = (price / conversionRate).ToString("0.##");
                         }
                         else
                         {
                             // If no result from the fallback query, use the default unit
                             NUDQty.Maximum = _availableQty;
-                            NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
+                            NUDQty.Value = Math.Min(currentQty, NUDQty.Maximum);
                             TxtPrice.Text = _OriPrice.ToString("0.##");
                         }
                     }
@@ -417,7 +417,7 @@ namespace ZaltaLio.UC
                     {
                         // Update UI with the original product unit
                         NUDQty.Maximum = _availableQty;
-                        NUDQty.Value = Math.Min(_QtyFormControl, NUDQty.Maximum);
+                        NUDQty.Value = Math.Min(currentQty, NUDQty.Maximum);
                         TxtPrice.Text = result;
                     }
                 }
