@@ -98,7 +98,7 @@ namespace ZaltaLio.UC
         {
             try
             {
-                TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * ((decimal)NUDQty.Value - (decimal)NUDFOC.Value)).ToString());
+                TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * (NUDQty.Value - NUDFOC.Value)).ToString());
                 _ucSales.SetSerialAndGenerateVoucher();
             }
             catch (Exception ex)
@@ -110,11 +110,11 @@ namespace ZaltaLio.UC
 
         private void NUDFOC_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if ((decimal)NUDFOC.Value <= (decimal)NUDQty.Value)
+            if (NUDFOC.Value <= NUDQty.Value)
             {
                 try
                 {
-                    TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * ((decimal)NUDQty.Value - (decimal)NUDFOC.Value)).ToString());
+                    TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * (NUDQty.Value - NUDFOC.Value)).ToString());
                     _ucSales.SetSerialAndGenerateVoucher();
 
                 }
@@ -125,7 +125,7 @@ namespace ZaltaLio.UC
             }
             else
             {
-                NUDFOC.Value = (decimal)NUDQty.Value;
+                NUDFOC.Value = NUDQty.Value;
             }
 
         }
@@ -160,7 +160,7 @@ namespace ZaltaLio.UC
                     if (_ucSales.PnlVoucherContainer.Children.Count > 1)
                     {
 
-                        TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * ((decimal)NUDQty.Value - (decimal)NUDFOC.Value)).ToString());
+                        TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * (NUDQty.Value - NUDFOC.Value)).ToString());
                         decimal total = 0;
                         for (int i = 0; i < _ucSales.PnlVoucherContainer.Children.Count; i++)
                         {
@@ -221,11 +221,11 @@ namespace ZaltaLio.UC
         {
             if (NUDFOC != null && NUDQty != null)
             {
-                if ((decimal)NUDFOC.Value <= (decimal)NUDQty.Value)
+                if (NUDFOC.Value <= NUDQty.Value)
                 {
                     try
                     {
-                        TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * ((decimal)NUDQty.Value - (decimal)NUDFOC.Value)).ToString());
+                        TxtItemTotal.Text = UIHelper.StringtoMoney((decimal.Parse(TxtPrice.Text) * (NUDQty.Value - NUDFOC.Value)).ToString());
                         _ucSales.SetSerialAndGenerateVoucher();
 
                     }
@@ -236,7 +236,7 @@ namespace ZaltaLio.UC
                 }
                 else
                 {
-                    NUDFOC.Value = (decimal)NUDQty.Value;
+                    NUDFOC.Value = NUDQty.Value;
                 }
             }
 
