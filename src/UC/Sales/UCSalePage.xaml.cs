@@ -527,7 +527,7 @@ namespace ZaltaLio.UC.Sales
                 }
                 else if (RBName.IsChecked == true)
                 {
-                    // Updated query to fetch the correct unit-specific price and quantity
+                    // Fetch the unit-specific price and quantity
                     qry = "SELECT p.product_id, p.name, i.quantity, u.unit_name, " +
                           "COALESCE(uc.unit_price, p.price) AS price, COALESCE(uc.unit_wprice, p.w_price) AS w_price , COALESCE(uc.unit_w2price, p.w2_price) AS w2_price " +
                           "FROM inventory i " +
