@@ -52,7 +52,7 @@ namespace ZaltaLio.Form
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            DGPurchase.ItemsSource = _itemTable.DefaultView;
+            DGServices.ItemsSource = _itemTable.DefaultView;
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace ZaltaLio.Form
             // An empty search restores the full table passed in.
             if (string.IsNullOrEmpty(TxtSearch.Text))
             {
-                DGPurchase.ItemsSource = _itemTable.DefaultView;
+                DGServices.ItemsSource = _itemTable.DefaultView;
             }
             else
             {
@@ -96,7 +96,7 @@ namespace ZaltaLio.Form
                 // On a null result the grid keeps its previous rows.
                 if (filteredData != null)
                 {
-                    DGPurchase.ItemsSource = filteredData.DefaultView;
+                    DGServices.ItemsSource = filteredData.DefaultView;
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace ZaltaLio.Form
             InitializeComponent();
             _ucSalePage = ucSalePage;
             _itemTable = itemTable;
-            DGPurchase.ItemsSource = _itemTable.DefaultView;
+            DGProducts.ItemsSource = _itemTable.DefaultView;
         }
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
@@ -99,7 +99,7 @@ namespace ZaltaLio.Form
             // anywhere in the name.
             string query = "SELECT p.product_id, p.name, i.quantity, u.unit_name, COALESCE(uc.unit_price, p.price) AS price, COALESCE(uc.unit_wprice, p.w_price) AS w_price , COALESCE(uc.unit_w2price, p.w2_price) AS w2_price FROM inventory i JOIN products p ON p.product_id = i.product_id JOIN units u ON i.unit_id = u.unit_id LEFT JOIN unitconversions uc ON uc.product_id = p.product_id AND uc.from_unit_id = i.unit_id WHERE p.name LIKE CONCAT('%', '" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(TxtSearch.Text) + "', '%') AND p.type = 'product';";
             _itemTable = SQLHelper.DGFill(query);
-            DGPurchase.ItemsSource = _itemTable.DefaultView;
+            DGProducts.ItemsSource = _itemTable.DefaultView;
         }
     }
 }
