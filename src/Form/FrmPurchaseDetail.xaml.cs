@@ -591,7 +591,7 @@ namespace ZaltaLio.Form
             TxtWSalePrice.TextChanged += TxtWSalePrice_TextChanged;
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             // Saved items of an existing order cannot be removed from here. Only rows held in _dt
             // are deletable.
@@ -620,7 +620,7 @@ namespace ZaltaLio.Form
             TxtTotalPrice.Text = totalPrice.ToString();
         }
 
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             _ = editUnit();
         }

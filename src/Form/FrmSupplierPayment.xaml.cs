@@ -73,7 +73,7 @@ namespace ZaltaLio.Form
         async Task LoadDG()
         {
             // A payment with no linked order shows purchase_order_id 0 and the code "Separate".
-            // BtnUnitDel_Click reads that 0 as "no order".
+            // BtnDelete_Click reads that 0 as "no order".
             string qry = $@"
                     SELECT 
                         supplierpayments.payment_id,
@@ -273,7 +273,7 @@ namespace ZaltaLio.Form
             Close();
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxResult res = MessageBox.Show(
         "Specified payment will be re-added to the latest purchase order. Are you sure you want to delete this payment?",
