@@ -26,11 +26,11 @@ namespace ZaltaLio.UC
         private void BtnAddNew_Click(object sender, RoutedEventArgs e)
         {
         }
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
 
         }
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
 
         }

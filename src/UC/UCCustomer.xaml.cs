@@ -155,7 +155,7 @@ namespace ZaltaLio.UC
             }
         }
 
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             // The clicked button's own row; CurrentItem may be another row, or null.
             DataRowView selectedRow = (DataRowView)((Button)sender).DataContext;
@@ -169,7 +169,7 @@ namespace ZaltaLio.UC
 
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             DataRowView selectedRow = (DataRowView)((Button)sender).DataContext;
 

@@ -134,7 +134,7 @@ namespace ZaltaLio.UC
 
         #endregion
 
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             // The clicked button's own row; CurrentItem may be another row, or null.
             DataRowView drv = (DataRowView)((Button)sender).DataContext;
@@ -143,7 +143,7 @@ namespace ZaltaLio.UC
             frmAddExpense.ShowDialog();
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             DataRowView drv = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(drv.Row.ItemArray[1]);

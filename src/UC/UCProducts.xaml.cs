@@ -215,7 +215,7 @@ namespace ZaltaLio.UC
             f.ShowDialog();
         }
 
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             // The clicked button's own row. Index 1 is product_id, after DGFill's "No" column.
             DataRowView? rowview = (DataRowView)((Button)sender).DataContext;
@@ -224,7 +224,7 @@ namespace ZaltaLio.UC
             f.ShowDialog();
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             // Takes the same index 1 column as Edit and passes it to DeleteProduct.
             DataRowView rowview = (DataRowView)((Button)sender).DataContext;

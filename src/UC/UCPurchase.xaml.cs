@@ -183,7 +183,7 @@ namespace ZaltaLio.UC
             }
         }
 
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             // Index 1 is purchase_order_id, after DGFill's "No" column, taken from the clicked
             // button's own row.
@@ -193,7 +193,7 @@ namespace ZaltaLio.UC
             frm.ShowDialog();
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             DataRowView? rowview = (DataRowView)((Button)sender).DataContext;
             if (rowview != null)

@@ -163,7 +163,7 @@ namespace ZaltaLio.UC
             }
         }
 
-        private void BtnUnitEdit_Click(object sender, RoutedEventArgs e)
+        private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             DataRowView row = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(row.Row.ItemArray[1]);
@@ -171,7 +171,7 @@ namespace ZaltaLio.UC
             frmAddSupplier.ShowDialog();
         }
 
-        private void BtnUnitDel_Click(object sender, RoutedEventArgs e)
+        private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
             DataRowView row = (DataRowView)((Button)sender).DataContext;
             EditID = Convert.ToInt32(row.Row.ItemArray[1]);
