@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ZaltaLio.UC;
-using MySqlX.XDevAPI.Relational;
 using Notification.Wpf;
 
 namespace ZaltaLio.Form
