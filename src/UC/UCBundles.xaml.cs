@@ -1,4 +1,3 @@
-using Org.BouncyCastle.Utilities.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;

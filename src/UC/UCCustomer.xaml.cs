@@ -1,4 +1,3 @@
-using MySqlX.XDevAPI.Common;
 using System;
 using System.Data;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using MySqlX.XDevAPI.Relational;
 using System.Windows;
 using System.Windows.Controls;
 using System.Data;

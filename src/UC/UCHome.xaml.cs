@@ -2,7 +2,6 @@ using LiveCharts;
 using LiveCharts.Wpf;
 using System.Windows;
 using System.Windows.Controls;
-using System.CodeDom;
 using ZaltaLio.Form;
 using ZaltaLio.Classes;
 using System.Threading.Tasks;

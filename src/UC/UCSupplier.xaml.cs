@@ -1,5 +1,3 @@
-using DocumentFormat.OpenXml.Spreadsheet;
-using DocumentFormat.OpenXml.Vml;
 using System;
 using System.Data;
 using System.Threading.Tasks;
